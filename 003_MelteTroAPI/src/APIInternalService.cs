@@ -83,7 +83,7 @@ namespace MelteTro.API
         /// Holds the host segment of the pipe address and a lazily created, shared
         /// APIInternalService instance.
         /// </summary>
-        class WCFClient
+        internal class WCFClient
         {
             public static string Host { get; set; }
 

@@ -12,7 +12,7 @@ using System.Runtime.Serialization;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 using System.Dynamic;
-using MelteTro.API.IntranetSecurityLevel;
+using static MelteTro.API.IntranetSecurityLevel;
 
 namespace MelteTro.API {
     [DataContract(Name = "IntranetEntity", Namespace = "IntranetEntity")]

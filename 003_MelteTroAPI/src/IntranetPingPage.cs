@@ -2,7 +2,7 @@
  * Each load of this page calls Intranet.AddCallbackInstance, and the page has no other logic.
  */
 using System;
-using MelteTro.API.IntranetSecurityLevel;
+using static MelteTro.API.IntranetSecurityLevel;
 
 namespace MelteTro.API {
     public class IntranetPingPage : System.Web.UI.Page {

@@ -5,7 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using APIInternalService;
+using static MelteTro.API.APIInternalService;
 using System.Web;
 
 namespace MelteTro.API

@@ -99,8 +99,8 @@ namespace MelteTro.API {
         }
         
         public static void LogToAPILogFile(string text,
-            bool includeStackTrace, 
-            int indentChange)
+            bool includeStackTrace = false, 
+            int indentChange = 0)
         {
             // A null name selects the default log file.
             LogToAPILogFile(text, includeStackTrace, indentChange, null);

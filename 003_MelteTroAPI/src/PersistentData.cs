@@ -8,7 +8,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Text;
-using APIInternalService;
+using static MelteTro.API.APIInternalService;
 
 namespace MelteTro.API
 {

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Web;
-using APIInternalService;
+using static MelteTro.API.APIInternalService;
 
 namespace MelteTro.API
 {

@@ -3,7 +3,7 @@
  * HTTP error pages and one for login.
  */
 using System.Runtime.Serialization;
-using APIInternalService;
+using static MelteTro.API.APIInternalService;
 
 namespace MelteTro.API
 {
