@@ -1,7 +1,7 @@
 // Stands in for SQL Server: a small TDS (7.2-7.4) front end on 127.0.0.1 that lets System.Data.SqlClient
 // (Mono's included) call stored procedures which PostgreSQL carries out, through Npgsql.
 //
-// Mapping (see also /work/notes/sqlserver.md):
+// Mapping:
 //   RPC "[API].[iD_API_X]", "[dbo].[x]", "dbo.x" or "x"  ->  PostgreSQL function "api"."id_api_x" / "dbo"."x"
 //     (brackets dropped, schema dbo when none is given, schema and name lower-cased)
 //   parameter @Folder  ->  named argument "folder" (the '@' dropped, lower-cased): SELECT * FROM "api"."f"("folder" => $1)
