@@ -20,7 +20,6 @@ using IG = MelteTro.Core.UtilityFunctions;
 using MelteTro.FileSystem;
 using dbsyslog = MelteTro.Core.DBSystemLog;
 
-using DebuggingInternalAPI = MelteTro.API.iDAPIInternal.DebuggingInternal;
 using APIException = MelteTro.API.Exceptions.APIException;
 using APIArgumentNullException = MelteTro.API.Exceptions.APIArgumentNullException;
 
