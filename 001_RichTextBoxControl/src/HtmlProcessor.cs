@@ -1,7 +1,7 @@
 namespace RichTextBoxControl {
     using System.Text;
     using System.Text.RegularExpressions;
-    using System.Web;
+    using System.Net;
 
     /// <summary>
     /// The output filters behind the RichTextBox's TextPlain property and its HtmlOutput settings.
@@ -25,7 +25,7 @@ namespace RichTextBoxControl {
             string text = _scriptBlocks.Replace(html, "");
             text = _lineBreaks.Replace(text, "\n");
             text = _tags.Replace(text, "");
-            return HttpUtility.HtmlDecode(text).Trim();
+            return WebUtility.HtmlDecode(text).Trim();
         }
 
         /// <summary>

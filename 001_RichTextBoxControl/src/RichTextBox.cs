@@ -484,7 +484,7 @@ namespace RichTextBoxControl {
 						HtmlGenericControl hiddenField0 = new HtmlGenericControl();
 						hiddenField0.TagName = "input";
 						hiddenField0.ID = this.ClientID;
-						hiddenField0.Attributes.Add("name", this.ClientID);
+						hiddenField0.Attributes.Add("name", this.UniqueID);
 						hiddenField0.Attributes.Add("type", "hidden");
 						hiddenField0.Attributes.Add("value", (string)ViewState["Text"]);
 						control.Controls.Add(hiddenField0);
@@ -496,7 +496,7 @@ namespace RichTextBoxControl {
 						HtmlGenericControl hiddenField1 = new HtmlGenericControl();
 						hiddenField1.TagName = "input";
 						hiddenField1.ID = this.ClientID;
-						hiddenField1.Attributes.Add("name", this.ClientID);
+						hiddenField1.Attributes.Add("name", this.UniqueID);
 						hiddenField1.Attributes.Add("type", "hidden");
 						hiddenField1.Attributes.Add("value", (string)ViewState["Text"]);
 						control.Controls.Add(hiddenField1);
@@ -512,7 +512,7 @@ namespace RichTextBoxControl {
 							HtmlGenericControl hiddenField = new HtmlGenericControl();
 							hiddenField.TagName = "input";
 							hiddenField.ID = this.ClientID;
-							hiddenField.Attributes.Add("name", this.ClientID);
+							hiddenField.Attributes.Add("name", this.UniqueID);
 							hiddenField.Attributes.Add("type", "hidden");
 							hiddenField.Attributes.Add("value", (string) ViewState["Text"]);
 							control.Controls.Add(hiddenField);
@@ -537,7 +537,7 @@ namespace RichTextBoxControl {
 			HtmlGenericControl textArea = new HtmlGenericControl();
 			textArea.TagName = "textarea";
 			textArea.ID = this.ClientID + postprefix;
-			textArea.Attributes.Add("name", this.ClientID + postprefix);
+			textArea.Attributes.Add("name", this.UniqueID + postprefix);
 
 			if (postprefix.Length < 1) {
 				textArea.Attributes.Add("wrap", "virtual");
@@ -564,7 +564,7 @@ namespace RichTextBoxControl {
 			HtmlGenericControl hiddenField = new HtmlGenericControl();
 			
 			hiddenField.TagName = "input";
-			hiddenField.Attributes.Add("name", this.ClientID);
+			hiddenField.Attributes.Add("name", this.UniqueID);
 			hiddenField.EnableViewState = false;
             if (_debug)
             {
@@ -1159,7 +1159,7 @@ namespace RichTextBoxControl {
 			ViewState["InsertNames"] = new string[]{};
    			ViewState["ImageMenuPath"] = ProcessWebPath("~/images");
 			ViewState["HyperlinkList"] = new string[]{};
-			ViewState["HyperlinkName"] = new string[]{};
+			ViewState["HyperlinkNames"] = new string[]{};
             ViewState["MenuCssClass"] = "";
 			ViewState["ParagraphList"] = "<body>,<h1>,<h2>,<h3>,<h4>,<h5>,<h6>,<dir>,<menu>,<pre>,<address>".Split(',');
 			ViewState["PasteAction"] = PasteMode.Normal;
@@ -1504,7 +1504,7 @@ namespace RichTextBoxControl {
 			if (_debug) {
 				return s.Replace("\n", "\n");
 			} else {
-				return s.Replace("\n", " ");
+				return s;
 			}
         }
         #endregion
@@ -1796,10 +1796,10 @@ namespace RichTextBoxControl {
         [Bindable(true), Description("Specifies the location of the ImageUpload.aspx form"), Category("Appearance")]
 		public string ImageUploadUrl {
 			get {
-				string text = (string) ViewState["ImageUploadUrl"];
+				string text = (string) ViewState["UploadImageUrl"];
 				return (text == null) ? "imageUpload.aspx" : text;
 			}
-			set { ViewState["ImageUploadUrl"] = ProcessWebPath(value); }
+			set { ViewState["UploadImageUrl"] = ProcessWebPath(value); }
 		}
 #region Toolbar Properties
 
@@ -2725,7 +2725,7 @@ namespace RichTextBoxControl {
 
 			if (Enabled && this.Visible) {
 
-	            string newValue = values[this.ClientID];
+	            string newValue = values[postDataKey];
 
 				if (newValue == null) {
 						Text = "";

@@ -129,7 +129,7 @@ namespace RichTextBoxControl
 				// comment, the HTML reaches the textarea before the form is submitted.
 				script += "Trancate" + documentID + "();";
 				script += "CopyData" + documentID + "();";
-				script += "__doPostBack('" + documentID + "','" + this.PostbackArgs + "');";
+				script += "__doPostBack(document.getElementById('" + documentID + "').name,'" + this.PostbackArgs + "');";
 			}
 			
 			if(this.queryCommand.Length > 0)

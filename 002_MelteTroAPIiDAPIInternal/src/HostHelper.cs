@@ -111,6 +111,12 @@ namespace MelteTro.API.iDAPIInternal
         /// </summary>
         private static Dictionary<string, ExtendedServiceHost<T>> ServiceHostInstance = new Dictionary<string, ExtendedServiceHost<T>>();
 
+        /// <summary>
+        /// When set, every base address gets an endpoint on this binding for each service contract
+        /// T implements; when null, endpoints come from configuration.
+        /// </summary>
+        public static Binding EndpointBinding { get; set; }
+
 		public static void ActivateService()
 		{
 			// Passing null to the params overload gives a null array, which selects the
@@ -164,6 +170,13 @@ namespace MelteTro.API.iDAPIInternal
                 else
                 {
                     serverHost = new ExtendedServiceHost<T>(baseAddresses);
+                    foreach (Type contract in typeof(T).GetInterfaces().Where(i => EndpointBinding != null && i.IsDefined(typeof(ServiceContractAttribute), false)))
+                    {
+                        foreach (Uri address in baseAddresses)
+                        {
+                            serverHost.AddServiceEndpoint(contract, EndpointBinding, address);
+                        }
+                    }
                 }
                 serverHost.Open();
 

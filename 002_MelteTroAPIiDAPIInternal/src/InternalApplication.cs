@@ -238,9 +238,9 @@ namespace MelteTro.API.iDAPIInternal
         {
             get
             {
-                // Same file that Load opens as web.config; file names are not case-sensitive on
-                // Windows, so both spellings resolve to one file.
-                return _ApplicationPhysialPath + @"\Web.config";
+                // Same file that Load opens, spelt the same, as file names are case-sensitive on
+                // Linux.
+                return _ApplicationPhysialPath + @"\web.config";
             }
         }
 

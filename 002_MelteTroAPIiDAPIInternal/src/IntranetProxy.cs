@@ -113,7 +113,7 @@ namespace MelteTro.API.iDAPIInternal
 		}
 
 		[DataMember]
-		public override ApplicationLicense License
+		public override MelteTro.API.ApplicationLicense License
 		{
 			get { return _App.License; }
 			// This empty setter and the ones below discard any serialized value, so reads always
@@ -234,7 +234,7 @@ namespace MelteTro.API.iDAPIInternal
 			return InternalUser.Load(actorId);
 		}
 
-		public override IntranetUser LoadUser(ProxiedContext context)
+		public override IntranetUser LoadUser(ref ProxiedContext context)
 		{
 			if (context == null)
 			{

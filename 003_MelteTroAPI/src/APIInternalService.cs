@@ -112,7 +112,7 @@ namespace MelteTro.API
                 // Cleared first so that a failure below never leaves a channel from an older
                 // factory in place.
                 _channel = null;
-                string endpoint = "net.pipe://localhost/API/" + WCFClient.Host + "/APIInternalService";
+                string endpoint = APITransport.BaseAddress(APITransport.Service) + "/API/" + WCFClient.Host + "/APIInternalService";
                 Logger.LogToAPILogFile("APIInternalService ActivateChannel new endpoint : " + endpoint);
 
                 Logger.LogToAPILogFile("APIInternalService appool identity : " + System.Security.Principal.WindowsIdentity.GetCurrent().Name);
@@ -120,8 +120,9 @@ namespace MelteTro.API
                 // Responses are streamed while requests stay buffered, and every size limit and
                 // reader quota is raised to its maximum, so large replies such as file
                 // dictionaries or the GetIdFiles stream are not rejected by the default limits.
+                // APITransport swaps in buffered net.tcp with the same limits when configured.
                 APIChannelFactory = new ChannelFactory<IAPIInternalContracts>(
-                    new NetNamedPipeBinding()
+                    APITransport.Binding(new NetNamedPipeBinding()
                     {
                         TransferMode = TransferMode.StreamedResponse,
                         MaxReceivedMessageSize = 2147483647, // Largest Message length - approximately 2GB
@@ -135,7 +136,7 @@ namespace MelteTro.API
                             },
                         MaxBufferSize = Int32.MaxValue, // Largest Buffer Size - approximately 2GB
                         MaxBufferPoolSize = Int64.MaxValue // Largest Buffer Pool Size - approximately 9ExaBytes
-                    },
+                    }),
                     new EndpointAddress(endpoint));
 
 				_channel = APIChannelFactory.CreateChannel();
@@ -355,9 +356,16 @@ namespace MelteTro.API
             return (IntranetUser)ExecuteMethod(() => { return Channel.LoadUser(actorID, identifier, intranetContextGuid); } );
 		}
 
-		public IntranetUser LoadUser(ProxiedContext context, Guid identifier, Guid intranetContextGuid)
+		/// <summary>
+		/// A lambda cannot capture a ref parameter, so the context travels through a local and the
+		/// one the service sends back, with its cookies and redirect, is handed to the caller.
+		/// </summary>
+		public IntranetUser LoadUser(ref ProxiedContext context, Guid identifier, Guid intranetContextGuid)
 		{
-            return (IntranetUser)ExecuteMethod(() => { return Channel.LoadUser(context, identifier, intranetContextGuid); } );
+            ProxiedContext proxied = context;
+            var retVal = (IntranetUser)ExecuteMethod(() => { return Channel.LoadUser(ref proxied, identifier, intranetContextGuid); } );
+            context = proxied;
+            return retVal;
 		}
 
 		public IntranetUser LoadUser(string username, string passwordHash, Guid identifier, Guid intranetContextGuid)

@@ -1,8 +1,9 @@
 /*
- * Maps a custom configuration section to typed accessors: a free-form ApplicationDetails element,
- * a collection of CMS components keyed by title and a collection of workflow actions keyed by
- * name. System.Configuration builds each collection entry through CreateNewElement and tells
- * entries apart with GetElementKey.
+ * Maps a custom configuration section to typed accessors: an ApplicationDetails element with
+ * name, vendor and version, a collection of CMS components keyed by title (each with its property
+ * elements keyed by uniqueKey) and a collection of workflow actions keyed by name.
+ * System.Configuration builds each collection entry through CreateNewElement and tells entries
+ * apart with GetElementKey.
  */
 using System.Configuration;
 using MelteTro.API.Exceptions;
@@ -13,11 +14,9 @@ namespace MelteTro.API
     {
 
         [ConfigurationProperty("ApplicationDetails")]
-        public ConfigurationElement ApplicationDetails
+        public ApplicationDetailsElement ApplicationDetails
         {
-            // Typed only as ConfigurationElement, so none of its attributes are exposed by name
-            // here.
-            get { return this["ApplicationDetails"] as ConfigurationElement; }
+            get { return this["ApplicationDetails"] as ApplicationDetailsElement; }
         }
 
         [ConfigurationProperty("CmsComponents")]
@@ -90,8 +89,8 @@ namespace MelteTro.API
     {
 
         /// <summary>
-        /// uniqueKey and title must be present for the element to load, while virtualPath and
-        /// iconPath may be left out.
+        /// uniqueKey and title must be present for the element to load, while description,
+        /// virtualPath, iconPath and the property elements may be left out.
         /// </summary>
         [ConfigurationProperty("uniqueKey", IsRequired = true)]
         public string UniqueKey
@@ -116,6 +115,98 @@ namespace MelteTro.API
         {
             get { return this["iconPath"] as string; }
         }
+
+        [ConfigurationProperty("description", IsRequired = false)]
+        public string Description
+        {
+            get { return this["description"] as string; }
+        }
+
+        [ConfigurationProperty("", IsDefaultCollection = true)]
+        [ConfigurationCollection(typeof(CmsComponentPropertyElement), AddItemName = "property")]
+        public CmsComponentPropertyCollection Properties
+        {
+            get { return this[""] as CmsComponentPropertyCollection; }
+        }
+    }
+
+    internal class CmsComponentPropertyCollection : ConfigurationElementCollection
+    {
+        protected override ConfigurationElement CreateNewElement()
+        {
+            return new CmsComponentPropertyElement();
+        }
+
+        protected override object GetElementKey(ConfigurationElement element)
+        {
+            return ((CmsComponentPropertyElement)element).UniqueKey;
+        }
+    }
+
+    internal class CmsComponentPropertyElement : ConfigurationElement
+    {
+        [ConfigurationProperty("uniqueKey", IsRequired = true)]
+        public string UniqueKey
+        {
+            get { return this["uniqueKey"] as string; }
+        }
+
+        [ConfigurationProperty("title")]
+        public string Title
+        {
+            get { return this["title"] as string; }
+        }
+
+        [ConfigurationProperty("description")]
+        public string Description
+        {
+            get { return this["description"] as string; }
+        }
+
+        [ConfigurationProperty("defaultValue")]
+        public string DefaultValue
+        {
+            get { return this["defaultValue"] as string; }
+        }
+
+        [ConfigurationProperty("controlType")]
+        public string ControlType
+        {
+            get { return this["controlType"] as string; }
+        }
+
+        [ConfigurationProperty("defaultLockedValue")]
+        public string DefaultLockedValue
+        {
+            get { return this["defaultLockedValue"] as string; }
+        }
+
+        [ConfigurationProperty("AdditionalSettings")]
+        public string AdditionalSettings
+        {
+            get { return this["AdditionalSettings"] as string; }
+        }
+    }
+
+    internal class ApplicationDetailsElement : ConfigurationElement
+    {
+        [ConfigurationProperty("name", IsRequired = true)]
+        public string Name
+        {
+            get { return this["name"] as string; }
+        }
+
+        [ConfigurationProperty("vendor", IsRequired = true)]
+        public string Vendor
+        {
+            get { return this["vendor"] as string; }
+        }
+
+        [ConfigurationProperty("version", IsRequired = true)]
+        public string Version
+        {
+            get { return this["version"] as string; }
+        }
     }
 
     internal class WorkFlowActionElement : ConfigurationElement
@@ -131,6 +222,18 @@ namespace MelteTro.API
         public string ClassName
         {
             get { return this["ClassName"] as string; }
+        }
+
+        [ConfigurationProperty("Description")]
+        public string Description
+        {
+            get { return this["Description"] as string; }
+        }
+
+        [ConfigurationProperty("Assembly")]
+        public string Assembly
+        {
+            get { return this["Assembly"] as string; }
         }
     }
 }

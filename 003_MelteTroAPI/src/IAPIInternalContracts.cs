@@ -64,8 +64,11 @@ namespace MelteTro.API
         [OperationContract(Name = "LoadUserFromActorID")]
         IntranetUser LoadUser(int actorID, Guid identifier, Guid IntranetContextGuid);
         
+        /// <summary>
+        /// By ref, so the cookies and redirect the service writes into the context come back.
+        /// </summary>
         [OperationContract(Name = "LoadUserFromContext")]
-        IntranetUser LoadUser(ProxiedContext context, Guid identifier, Guid IntranetContextGuid);
+        IntranetUser LoadUser(ref ProxiedContext context, Guid identifier, Guid IntranetContextGuid);
         
         [OperationContract(Name = "LoadUserFromUsername")]
         IntranetUser LoadUser(string username, string passwordHash, Guid identifier, Guid IntranetContextGuid);

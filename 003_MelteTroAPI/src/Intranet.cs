@@ -79,7 +79,8 @@ namespace MelteTro.API
         }
 
         /// <summary>
-        /// Builds a named-pipe duplex channel whose incoming calls are served by a new MyCallback.
+        /// Builds a duplex channel, on the named pipe or on the transport APITransport is set to,
+        /// whose incoming calls are served by a new MyCallback.
         /// The endpoint address includes the name from GetAPIfolderName, so each install uses its
         /// own callback service path.
         /// </summary>
@@ -89,8 +90,8 @@ namespace MelteTro.API
             InstanceContext instanceContext = new InstanceContext(new MyCallback());
 
             var factory = new DuplexChannelFactory<IApiDuplexContract>(instanceContext,
-                new NetNamedPipeBinding(),
-                new EndpointAddress("net.pipe://localhost/API/Callback/" + GetAPIfolderName() + "/CallbackService"));
+                APITransport.Binding(new NetNamedPipeBinding()),
+                new EndpointAddress(APITransport.BaseAddress(APITransport.Callback) + "/API/Callback/" + GetAPIfolderName() + "/CallbackService"));
             _Callback = factory.CreateChannel();
         }
         /// <summary>
@@ -217,14 +218,15 @@ namespace MelteTro.API
 
         /// <summary>
         /// Called from IntranetModule.Dispose. It asks the callback service to disconnect this
-        /// install's folder name. On failure it logs the error and resets the channel, so the next
-        /// read of Callback builds a fresh one.
+        /// application's folder name, the parent of its base directory, which is the name the
+        /// service gave the proxy and Connect sends. On failure it logs the error and resets the
+        /// channel, so the next read of Callback builds a fresh one.
         /// </summary>
         internal static void RemoveCallbackInstance()
         {
             try
             {
-                var folderName = GetAPIfolderName();
+                var folderName = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
                 Callback.Disconnect(folderName);
             }
             catch (Exception ex)
@@ -466,7 +468,7 @@ namespace MelteTro.API
             Logger.LogToAPILogFile("Intranet class LoadUser context = " + (context.Request.RawUrl ?? "Null"));
             var proxiedContext = new ProxiedContext(context);
 
-            var retVal = (IntranetUser)this.ExecuteMethod(() => Proxy.LoadUser(proxiedContext));
+            var retVal = (IntranetUser)this.ExecuteMethod(() => Proxy.LoadUser(ref proxiedContext));
             proxiedContext.Response.Apply(context.Response);
             return retVal;
         }
@@ -860,6 +862,7 @@ namespace MelteTro.API
     /// SetCallback. It is hidden from editor IntelliSense.
     /// </summary>
     [EditorBrowsable(EditorBrowsableState.Never)]
+    [CallbackBehavior(UseSynchronizationContext = false)]
     public class MyCallback : IApiCallbackContract
     {
         /// <summary>

@@ -98,11 +98,11 @@ namespace MelteTro.API
 			return WCFClient.Proxy.LoadUser(actorID, this.Identifier.StateGuid, this.intranetContextGuid);
 		}
 
-		public virtual IntranetUser LoadUser(ProxiedContext context)
+		public virtual IntranetUser LoadUser(ref ProxiedContext context)
 		{
 			// Sends the serialized request snapshot, with cookies, query and form values, so the
-			// service can work out the user from it.
-			return WCFClient.Proxy.LoadUser(context, this.Identifier.StateGuid, this.intranetContextGuid);
+			// service can work out the user from it; the context comes back with its response.
+			return WCFClient.Proxy.LoadUser(ref context, this.Identifier.StateGuid, this.intranetContextGuid);
 		}
 
 		public virtual IntranetUser LoadUser(string username, string passwordHash)

@@ -3,6 +3,7 @@
  */
 namespace MelteTro.API
 {
+	[System.Flags]
 	public enum IntranetUserSearchOptions : int
 	{
         //Starting value reserved for flagging errors

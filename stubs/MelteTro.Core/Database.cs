@@ -22,7 +22,10 @@ namespace MelteTro.Core
         {
             get
             {
-                ConnectionStringSettings setting = ConfigurationManager.ConnectionStrings["MelteTro"];
+                // Outside a web app (tests), once System.Web is loaded its configuration no longer sees
+                // the app domain's config file, so that file is then read directly.
+                ConnectionStringSettings setting = ConfigurationManager.ConnectionStrings["MelteTro"]
+                    ?? ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None).ConnectionStrings.ConnectionStrings["MelteTro"];
                 return setting != null ? setting.ConnectionString : ConfigurationManager.AppSettings["MelteTro"];
             }
         }

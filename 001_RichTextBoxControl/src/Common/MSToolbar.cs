@@ -1737,7 +1737,7 @@ namespace RichTextBoxControl.Common
 						}*/	
 						RTB_ClearColorSelection('RTB_tableColorSwatchCell');
 						document.getElementById('RTB_Cell_Width').value=objReference.style.width!=''?objReference.style.width:objReference.width;
-						document.getElementById('RTB_Cell_Height').value=objReference.style.height!=''?objReference.style.width:objReference.height;
+						document.getElementById('RTB_Cell_Height').value=objReference.style.height!=''?objReference.style.height:objReference.height;
 						RTB_TableCell = objReference;
 					} else {
 						document.getElementById('RichTextBox_CellEdit').style.display='none';
@@ -1774,8 +1774,8 @@ namespace RichTextBoxControl.Common
 					}
 					if (RTB_TableCell!=null) {
 						bgColor=RTB_tableCurrentColor('RTB_tableColorSwatchCell');
-						width=parseFloat(document.getElementById('RTB_cell_Width').value);
-						height=parseFloat(document.getElementById('RTB_cell_Height').value);
+						width=parseFloat(document.getElementById('RTB_Cell_Width').value);
+						height=parseFloat(document.getElementById('RTB_Cell_Height').value);
 						if (height>=0)
 							RTB_TableCell.height=height;
 						if (width>=0)

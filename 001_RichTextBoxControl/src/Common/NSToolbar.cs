@@ -2820,7 +2820,7 @@ namespace RichTextBoxControl.Common
 						}*/	
 						RTB_ClearColorSelection('RTB_tableColorSwatchCell');	
 						document.getElementById('RTB_Cell_Width').value=RTB_TableCell.style.width!=''?RTB_TableCell.style.width:RTB_TableCell.width;
-						document.getElementById('RTB_Cell_Height').value=RTB_TableCell.style.height!=''?RTB_TableCell.style.width:RTB_TableCell.height;
+						document.getElementById('RTB_Cell_Height').value=RTB_TableCell.style.height!=''?RTB_TableCell.style.height:RTB_TableCell.height;
 					} else {
 						document.getElementById('RichTextBox_CellEdit').style.display='none';
 					}	

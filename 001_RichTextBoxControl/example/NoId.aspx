@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+<html><body><form runat="server"><rtb:RichTextBox runat="server" /></form></body></html>
