@@ -6,8 +6,8 @@
 # Each gets its own mod-mono-server (own app domain); "/" of a port must come before its sub-paths.
 APPS="
 8081|/|001_RichTextBoxControl/example
-8080|/|.run/site/Intranet/www
-8080|/apps/api/ExampleApp|.run/site/Intranet/API/Apps/ExampleApp/www
+80|/|.run/site/Intranet/www
+80|/apps/api/ExampleApp|.run/site/Intranet/API/Apps/ExampleApp/www
 "
 
 # Build outputs each app needs in its bin/, one a line: PHYSICAL_DIR|FILE... (globs allowed).

@@ -103,7 +103,7 @@ namespace MelteTro.API
        
         /// <summary>
         /// The part of ApplicationPath after its first ten characters becomes the f parameter of a
-        /// GET to a check page on the same host, port and scheme. Get swallows its own errors, so an
+        /// GET to a check page on the same host and scheme. Get swallows its own errors, so an
         /// unreachable page still sets the flag. Only an earlier exception leaves the flag false,
         /// such as Substring on a path shorter than ten characters, and the next request then tries
         /// again.
@@ -115,7 +115,7 @@ namespace MelteTro.API
                 var installFolder = request.ApplicationPath.Substring(10);
 
                 var strUrl = "http" + (request.IsSecureConnection ? "s" : "") + "://"
-                    + request.Url.Authority
+                    + request.Url.Host
                     + "/admin/apps/API/system/checkApp.aspx?f=" + installFolder;
 
                 Get(strUrl);

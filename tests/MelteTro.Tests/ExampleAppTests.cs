@@ -14,7 +14,7 @@ namespace MelteTro.Tests
     /// </summary>
     public class ExampleAppTests
     {
-        const string Site = "http://127.0.0.1:8080";
+        const string Site = "http://127.0.0.1";
         const string App = Site + "/apps/api/ExampleApp/";
         const string Alice = "user|2|alice|Alice|Archer|alice@intranet.test";
         const string Bob = "user|3|bob|Bob|Baker|bob@intranet.test";
