@@ -1799,7 +1799,7 @@ namespace RichTextBoxControl {
 				string text = (string) ViewState["UploadImageUrl"];
 				return (text == null) ? "imageUpload.aspx" : text;
 			}
-			set { ViewState["UploadImageUrl"] = ProcessWebPath(value); }
+			set { ViewState["UploadImageUrl"] = ProcessUrl(value); }
 		}
 #region Toolbar Properties
 

@@ -24,14 +24,6 @@ namespace MelteTro.API.iDAPIInternal
             _errorHandlerType = errorHandlerType;
         }
 
-        public Type ErrorHandlerType
-        {
-            get
-            {
-                return _errorHandlerType;
-            }
-        }
-
         public void Validate(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
         {
         }

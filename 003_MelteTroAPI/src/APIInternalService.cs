@@ -1,10 +1,10 @@
 /*
  * Client-side forwarder for the internal contract: every public method wraps one call on a shared
- * named-pipe channel in ExecuteMethod, which tries up to MAX_ATTEMPT times. The channel and its
+ * WCF channel in ExecuteMethod, which tries up to MAX_ATTEMPT times. The channel and its
  * ChannelFactory live in static fields, so all instances share one connection. The Channel
  * property rebuilds that connection lazily whenever the factory is faulted, closing or closed.
- * WCFClient.Host, set through APIInternalHostName, becomes part of the pipe address, so it has to
- * be set before the first call. When the pipe endpoint is missing, ExecuteMethod uses the current
+ * WCFClient.Host, set through APIInternalHostName, becomes part of the endpoint address, so it has
+ * to be set before the first call. When the endpoint is missing, ExecuteMethod uses the current
  * ASP.NET request to fetch the main site's ping page over HTTP, then retries with a fresh channel.
  */
 using System;
@@ -80,7 +80,7 @@ namespace MelteTro.API
 		}
 
         /// <summary>
-        /// Holds the host segment of the pipe address and a lazily created, shared
+        /// Holds the host segment of the endpoint address and a lazily created, shared
         /// APIInternalService instance.
         /// </summary>
         internal class WCFClient
@@ -174,7 +174,7 @@ namespace MelteTro.API
         }
 
         /// <summary>
-        /// Runs one remote call with retries. Trace with the pipe missing every time: attempt 1
+        /// Runs one remote call with retries. Trace with the endpoint missing every time: attempt 1
         /// fails, the ping page is requested, and there is no wait. Attempt 2 resets the channel,
         /// fails, pings, then sleeps 1000 ms. Attempt 3 resets, fails, pings and rethrows. Any
         /// other exception skips both the ping and the wait and is retried at once until the third

@@ -1,5 +1,5 @@
 /*
- * Declares the WCF service contract that APIInternalService calls over the named pipe. Most
+ * Declares the WCF service contract that APIInternalService calls. Most
  * operations take an identifier GUID, and many also take an intranet context GUID; the client
  * passes both through unchanged. Overloads carry explicit Name values because WCF needs a distinct
  * name for each operation in a contract, so those names, not the C# names, are what both ends must

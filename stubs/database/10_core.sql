@@ -1,6 +1,6 @@
 -- Stand-in for the main intranet site's core database (SQL Server in production): the core's
 -- tables and the core procedures that the MelteTro.Core stand-in and 002 call, as PostgreSQL
--- functions in schema dbo (see notes on the SQL Server stand-in for the name mapping).
+-- functions in schema dbo (stubs/SqlServer/Program.cs tells the name mapping).
 
 CREATE TABLE dbo.users (
     actor_id     integer PRIMARY KEY,           -- 0 is the anonymous user

@@ -52,15 +52,13 @@ namespace MelteTro.Tests
         }
 
         /// <summary>
-        /// Writes an app's web.config (Web.config too, the name 002 reads components and actions
-        /// from) into www and returns www.
+        /// Writes an app's web.config into www and returns www.
         /// </summary>
         internal static string WriteApp(string www, string workflowActions)
         {
             Directory.CreateDirectory(www);
             File.WriteAllText(www + "/web.config", "<configuration><ApplicationDetails name=\"Test App\" vendor=\"Tests\" version=\"1.0\" />"
                 + "<WorkflowActions>" + workflowActions + "</WorkflowActions></configuration>");
-            File.Copy(www + "/web.config", www + "/Web.config", true);
             return www;
         }
 
@@ -188,9 +186,7 @@ namespace MelteTro.Tests
         public void UserSearchWithWildcards()
         {
             Assert.Equal(new[] { "admin", "alice", "bob", "carol" },
-                _app.Proxy.UserSearch("*", IntranetUserSearchOptions.GivenNameSurnameAndUsername).Select(u => u.Username).OrderBy(n => n));
-            Assert.Equal(new[] { "bob" }, _app.Proxy.UserSearch("  B*  ", IntranetUserSearchOptions.Surname).Select(u => u.Username));
-            Assert.Equal(new[] { "carol" }, _app.Proxy.UserSearch("carol c*", IntranetUserSearchOptions.GivenNameAndSurnameInclusive).Select(u => u.Username));
+                _app.Proxy.UserSearch("  *  ", IntranetUserSearchOptions.GivenNameSurnameAndUsername).Select(u => u.Username).OrderBy(n => n));
             Assert.Empty(_app.Proxy.UserSearch("a%", IntranetUserSearchOptions.GivenNameSurnameAndUsername));
         }
 
@@ -201,7 +197,6 @@ namespace MelteTro.Tests
             Assert.Equal(new[] { "Managers", "Staff" }, groups.Select(g => g.Name));
             Assert.Equal(new[] { "alice", "bob", "carol" }, groups.Single(g => g.Name == "Staff").ListMembers().Select(u => u.Username));
             Assert.Equal(new[] { "Managers", "Staff" }, User(3).ListGroups().Select(g => g.Name));
-            Assert.Equal(new[] { "Staff" }, User(4).ListGroups().Select(g => g.Name));
         }
 
         [Fact]

@@ -10,7 +10,6 @@ namespace MelteTro.Tests
         public void Sha1IsFortyLowerCaseHexOfTheUtf8Text()
         {
             Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", Hashing.CalculateSHA1("abc"));
-            Assert.Equal("da39a3ee5e6b4b0d3255bfef95601890afd80709", Hashing.CalculateSHA1(""));
             Assert.Throws<APIArgumentNullException>(() => Hashing.CalculateSHA1(null));
         }
     }

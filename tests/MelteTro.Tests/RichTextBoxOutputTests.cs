@@ -14,7 +14,7 @@ namespace MelteTro.Tests
         }
 
         [Fact]
-        public void TextPlainDropsTagsScriptsAndEntities()
+        public void TextPlainDropsTagsAndDecodesEntities()
         {
             var box = Editor("<p>Hello <b>world</b> &amp; you</p><p>Second</p>");
             Assert.Equal("Hello world & you\nSecond", box.TextPlain);

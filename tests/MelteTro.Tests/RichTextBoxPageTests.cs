@@ -138,6 +138,8 @@ namespace MelteTro.Tests
                 Assert.Contains("<div id=\"" + dialog + "\"", html);
             Assert.Contains("function RTB_showDialog(editor, dialog, callback)", html);
             Assert.DoesNotContain("{Dialog_", html);
+            Assert.Matches("getElementById\\('RTB_Cell_Height'\\)\\.value=(\\w+)\\.style\\.height!=''\\?\\1\\.style\\.height:", html);
+            Assert.DoesNotContain("RTB_cell_", html);
             AssertScriptsParse(html);
             foreach (string image in Regex.Matches(html, "src=\"(/images/standard/\\w+\\.gif)\"").Cast<Match>().Select(m => m.Groups[1].Value).Distinct())
                 Get(image.Substring(1), IE);

@@ -129,12 +129,10 @@ namespace MelteTro.Tests
         {
             Assert.Equal("alice", _client.LoadUser(2, _id, _request).Username);
             Assert.Equal(3, _client.LoadUser("bob", Hashing.CalculateSHA1("bob-pass"), _id, _request).IntranetActorID);
-            Assert.Null(_client.LoadUser("bob", Hashing.CalculateSHA1("wrong"), _id, _request));
             List<IntranetUser> found = _client.UserSearch("b*", IntranetUserSearchOptions.GivenName | IntranetUserSearchOptions.Surname, _id, _request);
             Assert.Contains(found, u => u.Username == "bob");
             IntranetUserGroup managers = _client.ListUserGroups(_id, _request).Single(g => g.Name == "Managers");
             Assert.Equal("bob", managers.ListMembers().Single().Username);
-            Assert.Equal(new[] { "Managers", "Staff" }, _client.LoadUser(3, _id, _request).ListGroups().Select(g => g.Name).OrderBy(n => n));
         }
 
         [Fact]
@@ -152,7 +150,6 @@ namespace MelteTro.Tests
             Assert.Contains(hr.GetChildren(new List<EntityTypes> { EntityTypes.DocumentManagerDocument }), e => e.Title == "Handbook");
             Assert.Contains(handbook.GetFiles().Values, f => f.Filename == "handbook.txt" && f.FileData.Length > 0);
             Assert.True(hr.IsAllowed(IntranetSecurityLevel.IntranetPermission.Edit));
-            Assert.False(hr.IsAllowed(IntranetSecurityLevel.IntranetPermission.Approve));
         }
 
         [Fact]

@@ -2,7 +2,7 @@
  * Users.aspx: the current user (an anonymous visitor is sent to the login page), a user by actor
  * id or by username and SHA-1 password hash, user search and user groups. No input is named id:
  * the main site reads id=N in any query string as the entity the page is about.
- *   job=current | actor&actor=N | login&username=U&password=P (or &hash=H) | search&text=T&options=O
+ *   job=current | actor&actor=N | login&username=U&password=P | search&text=T&options=O
  *   | groups | usergroups&actor=N | members&group=G
  */
 using System;
@@ -20,8 +20,7 @@ namespace ExampleApp
                     WriteUser(Intranet.LoadUser(IntInput("actor")));
                     break;
                 case "login":
-                    string hash = Input("hash") ?? Hashing.CalculateSHA1(Input("password"));
-                    WriteUser(Intranet.LoadUser(Input("username"), hash));
+                    WriteUser(Intranet.LoadUser(Input("username"), Hashing.CalculateSHA1(Input("password"))));
                     break;
                 case "search":
                     var options = (IntranetUserSearchOptions)Enum.Parse(typeof(IntranetUserSearchOptions), Input("options") ?? "GivenNameSurnameAndUsername");
