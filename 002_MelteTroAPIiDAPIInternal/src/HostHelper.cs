@@ -177,6 +177,12 @@ namespace MelteTro.API.iDAPIInternal
                             serverHost.AddServiceEndpoint(contract, EndpointBinding, address);
                         }
                     }
+                    // Mono's ServiceHost takes no service behaviour attribute but ServiceBehavior from
+                    // the class, so the others, such as ErrorBehavior, are added here.
+                    foreach (IServiceBehavior behavior in typeof(T).GetCustomAttributes(typeof(IServiceBehavior), true).Cast<IServiceBehavior>().Where(b => !serverHost.Description.Behaviors.Contains(b.GetType())))
+                    {
+                        serverHost.Description.Behaviors.Add(behavior);
+                    }
                 }
                 serverHost.Open();
 

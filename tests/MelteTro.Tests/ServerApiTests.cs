@@ -202,6 +202,24 @@ namespace MelteTro.Tests
         }
 
         [Fact]
+        public void AdminServiceAddsAndRemovesAppsAndLogsItsFaults()
+        {
+            var factory = new ChannelFactory<IAPIAdminContract>(APITransport.Binding(new NetNamedPipeBinding()),
+                new EndpointAddress(APITransport.BaseAddress(APITransport.Admin) + "/API/" + new DirectoryInfo(InternalApplication.PhysicalApiInstallPath).Parent.Parent.Name + "/APIAdminService"));
+            IAPIAdminContract admin = factory.CreateChannel();
+            admin.UpdateAPIApplications("AdminAddedApp", true);
+            Assert.True(AppSystem.Current.Applications.ContainsKey("AdminAddedApp"));
+            admin.UpdateAPIApplications("AdminAddedApp", false);
+            Assert.False(AppSystem.Current.Applications.ContainsKey("AdminAddedApp"));
+
+            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".run", "logs", "APILog.log");
+            int logged = File.ReadAllText(log).Length;
+            Assert.ThrowsAny<FaultException>(() => factory.CreateChannel().UpdateAPIApplications(null, true));
+            Until(() => File.ReadAllText(log).Substring(logged).Contains("APIErrorHandler HandleError"));
+            factory.Abort();
+        }
+
+        [Fact]
         public void FaultedHostIsReplacedAndServesAgain()
         {
             var hosts = (System.Collections.IDictionary)typeof(HostHelper<InternalContractsService>)
