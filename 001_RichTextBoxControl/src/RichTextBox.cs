@@ -1079,7 +1079,6 @@ namespace RichTextBoxControl {
 		/// </summary>
 		private void SetPropertyDefaults() {
 			ViewState["ImageUploadPath"] = "~/uploadimg/";
-			ViewState["ImageUploadUrl"] = "~/imageUpload.aspx";
 			ViewState["BorderColor"] = Color.Empty;
 			ViewState["BorderWidth"] = new Unit("0px");
 			ViewState["BorderStyle"] = BorderStyle.Solid;
