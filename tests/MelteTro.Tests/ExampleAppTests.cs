@@ -32,14 +32,7 @@ namespace MelteTro.Tests
             request.CookieContainer = cookies;
             request.AllowAutoRedirect = false;
             request.Timeout = 120000;
-            try
-            {
-                return (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                return (HttpWebResponse)e.Response;
-            }
+            return Web.Response(request);
         }
 
         static string Body(string page, CookieContainer cookies = null)
@@ -56,16 +49,6 @@ namespace MelteTro.Tests
         static string[] Lines(string page)
         {
             return Body(page).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-        }
-
-        static string RepositoryFile(string path)
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "MelteTro.slnx")))
-            {
-                dir = dir.Parent;
-            }
-            return Path.Combine(dir.FullName, path);
         }
 
         [Fact]
@@ -148,7 +131,7 @@ namespace MelteTro.Tests
         {
             string subject = "Hello " + Guid.NewGuid();
             Assert.Equal(new[] { "sent|True" }, Lines("Info.aspx?job=mail&to=3&subject=" + Uri.EscapeDataString(subject) + "&body=Hi"));
-            string mail = Directory.GetFiles(RepositoryFile(".run/site/Intranet/www/.run/mail")).Select(File.ReadAllText).Single(m => m.Contains(subject));
+            string mail = Directory.GetFiles(Web.RepositoryFile(".run/site/Intranet/www/.run/mail")).Select(File.ReadAllText).Single(m => m.Contains(subject));
             Assert.Contains("From: alice@intranet.test", mail);
             Assert.Contains("To: bob@intranet.test", mail);
         }

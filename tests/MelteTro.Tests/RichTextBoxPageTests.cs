@@ -20,14 +20,7 @@ namespace MelteTro.Tests
         const string IE = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)";
         const string Gecko = "Mozilla/5.0 (Windows; U; Windows NT 5.1; en-US; rv:1.4) Gecko/20030624 Netscape/7.1";
         const string Plain = "curl/8.5";
-        static readonly string Example = Path.Combine(FindRoot(), "001_RichTextBoxControl", "example");
-
-        static string FindRoot()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "MelteTro.slnx"))) dir = Path.GetDirectoryName(dir);
-            return dir;
-        }
+        static readonly string Example = Web.RepositoryFile(Path.Combine("001_RichTextBoxControl", "example"));
 
         static string Send(string page, string agent, out int status, byte[] body = null, string contentType = null)
         {
@@ -40,10 +33,7 @@ namespace MelteTro.Tests
                 request.ContentType = contentType ?? "application/x-www-form-urlencoded";
                 using (Stream s = request.GetRequestStream()) s.Write(body, 0, body.Length);
             }
-            HttpWebResponse response;
-            try { response = (HttpWebResponse)request.GetResponse(); }
-            catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
-            using (response)
+            using (HttpWebResponse response = Web.Response(request))
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
                 status = (int)response.StatusCode;

@@ -212,10 +212,19 @@ namespace MelteTro.Tests
             admin.UpdateAPIApplications("AdminAddedApp", false);
             Assert.False(AppSystem.Current.Applications.ContainsKey("AdminAddedApp"));
 
+            // The log is read from where it ended, sharing it with the service, which goes on writing.
             string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".run", "logs", "APILog.log");
-            int logged = File.ReadAllText(log).Length;
+            long logged = new FileInfo(log).Length;
+            Func<string> loggedSince = () =>
+            {
+                using (var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    stream.Seek(logged, SeekOrigin.Begin);
+                    return new StreamReader(stream).ReadToEnd();
+                }
+            };
             Assert.ThrowsAny<FaultException>(() => factory.CreateChannel().UpdateAPIApplications(null, true));
-            Until(() => File.ReadAllText(log).Substring(logged).Contains("APIErrorHandler HandleError"));
+            Until(() => loggedSince().Contains("APIErrorHandler HandleError"));
             factory.Abort();
         }
 
