@@ -31,7 +31,8 @@ namespace MelteTro.Core
     public class SubsiteCollection
     {
         /// <summary>
-        /// The subsite whose URL equals url, trailing slashes and case ignored; no actor applies.
+        /// The subsite whose URL is the longest leading path of url (Home when only "/" fits), the
+        /// query, trailing slashes and case ignored; no actor applies.
         /// </summary>
         public Subsite GetSubsiteFromUrl(string url)
         {

@@ -287,12 +287,15 @@ LANGUAGE sql STABLE AS $$
     SELECT * FROM dbo.entity_rows(NULL) r WHERE r.subsiteid = $1;
 $$;
 
--- trailing slashes and case ignored
+-- the subsite whose URL is the longest leading path of Url (Home's "/" fits every path);
+-- the query, trailing slashes and case ignored
 CREATE FUNCTION dbo.spDB_AD_SubsiteSelectByUrl(Url text)
 RETURNS SETOF dbo.entity_row
 LANGUAGE sql STABLE AS $$
     SELECT * FROM dbo.entity_rows(NULL) r
-    WHERE r.subsiteid IS NOT NULL AND rtrim(lower(r.url), '/') = rtrim(lower($1), '/');
+    WHERE r.subsiteid IS NOT NULL
+      AND starts_with(rtrim(lower(split_part($1, '?', 1)), '/') || '/', rtrim(lower(r.url), '/') || '/')
+    ORDER BY length(rtrim(r.url, '/')) DESC LIMIT 1;
 $$;
 
 -- one row when a subsite has the lineage, none otherwise

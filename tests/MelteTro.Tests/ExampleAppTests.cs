@@ -37,7 +37,7 @@ namespace MelteTro.Tests
 
         static string Body(string page, CookieContainer cookies = null)
         {
-            using (HttpWebResponse response = Send(App + page, cookies ?? AliceCookies))
+            using (HttpWebResponse response = Send(new Uri(new Uri(App), page).AbsoluteUri, cookies ?? AliceCookies))
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
                 string body = reader.ReadToEnd();
@@ -46,9 +46,9 @@ namespace MelteTro.Tests
             }
         }
 
-        static string[] Lines(string page)
+        static string[] Lines(string page, CookieContainer cookies = null)
         {
-            return Body(page).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            return Body(page, cookies).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         [Fact]
@@ -108,6 +108,15 @@ namespace MelteTro.Tests
         {
             Assert.Equal("subsite|1|Home|/|0", Lines("Sites.aspx?job=current")[0]);
             Assert.Equal(new[] { "Home", "Human Resources" }, Lines("Sites.aspx?job=subsites").Select(l => l.Split('|')[2]).OrderBy(t => t));
+        }
+
+        [Fact]
+        public void LayoutFramesTheAppPageForTheSubsiteInTheUrlAndTheLicencePageShowsTheReason()
+        {
+            CookieContainer bob = SignIn("bob");
+            Assert.Contains("<iframe src=\"/apps/API/exampleapp/sites.aspx?job=current&amp;id=2&amp;iframe=1\"", Body("/api/sites/hr/ExampleApp/Sites.aspx?job=current", bob));
+            Assert.Equal(new[] { "subsite|2|Human Resources|/sites/hr/|1", "basepath|/sites/hr/ExampleApp" }, Lines("sites.aspx?job=current&id=2&iframe=1", bob));
+            Assert.Contains("<p>Expired &amp; &quot;gone&quot; &gt; 1 day</p>", Body("/admin/apps/API/LicenseInvalid.aspx?e=" + Uri.EscapeDataString("Expired & \"gone\" > 1 day")));
         }
 
         [Fact]
