@@ -1,4 +1,4 @@
-<%@ Page Language="C#" %>
+<%@ Page Language="C#" ContentType="text/html; charset=utf-8" %>
 <script runat="server">
 	void Editor1_TextChange(object sender, EventArgs e) { Changed.Text = "TextChange raised"; }
 	void Page_Load(object sender, EventArgs e) {

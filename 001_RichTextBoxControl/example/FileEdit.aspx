@@ -1,4 +1,4 @@
-<%@ Page Language="C#" %>
+<%@ Page Language="C#" ContentType="text/html; charset=utf-8" %>
 <%@ Register TagPrefix="ex" TagName="FileEditor" Src="FileEditor.ascx" %>
 <html>
 <head><title>Edit a file</title></head>

@@ -320,7 +320,7 @@ namespace RichTextBoxControl {
 			string fullFileText = GetFullFileText(fullFileName);
 
 			Regex r = new Regex(_contentHeader + ".*" + _contentFooter , RegexOptions.Singleline);
-			string newFullFileText = r.Replace(fullFileText, _contentHeader + Text + _contentFooter);
+			string newFullFileText = r.Replace(fullFileText, m => _contentHeader + Text + _contentFooter);
 			
 			//The old backup is deleted first, because System.IO.File.Move always throws an exception if the new file already exists
 			if (File.Exists(fullFileName + ".old")) {

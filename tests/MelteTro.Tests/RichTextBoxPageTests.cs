@@ -131,6 +131,11 @@ namespace MelteTro.Tests
             Assert.Matches("getElementById\\('RTB_Cell_Height'\\)\\.value=(\\w+)\\.style\\.height!=''\\?\\1\\.style\\.height:", html);
             Assert.DoesNotContain("RTB_cell_", html);
             AssertScriptsParse(html);
+            // Every RTB_ function that the page's script calls (comments left out) is defined on it.
+            string code = Regex.Replace(html, @"/\*.*?\*/", "", RegexOptions.Singleline);
+            var defined = new HashSet<string>(Regex.Matches(code, @"(?:function\s+|var\s+)(RTB_\w+)").Cast<Match>().Select(m => m.Groups[1].Value));
+            foreach (Match call in Regex.Matches(code, @"(?<![\w.])(RTB_\w+)\s*\("))
+                Assert.True(defined.Contains(call.Groups[1].Value), call.Groups[1].Value + " is called but not defined");
             foreach (string image in Regex.Matches(html, "src=\"(/images/standard/\\w+\\.gif)\"").Cast<Match>().Select(m => m.Groups[1].Value).Distinct())
                 Get(image.Substring(1), IE);
         }
@@ -173,6 +178,14 @@ namespace MelteTro.Tests
         }
 
         [Fact]
+        public void PagesThatTakeTypedTextDeclareUtf8()
+        {
+            foreach (string page in new[] { "", "FileEdit.aspx" })
+                using (HttpWebResponse response = Web.Response((HttpWebRequest)WebRequest.Create(Site + page)))
+                    Assert.Equal("text/html; charset=utf-8", response.ContentType);
+        }
+
+        [Fact]
         public void PostedTextIsFilteredOnOutput()
         {
             string html = PostBack("", Plain, "Editor1", "<P ALIGN=center>Café<BR><IMG SRC=\"http://127.0.0.1:8081/x.png\"><script>alert(1)</script></P>", "Submit", "Submit");
@@ -186,7 +199,7 @@ namespace MelteTro.Tests
             string html = Get("", IE);
             Assert.Contains("isEnableWordsCounter=\"true\" WordsLimit=\"200\"", html);
             Assert.Contains("id=\"Editor1_wordCounter\"", html);
-            Assert.Contains("Words left", html);
+            Assert.Contains("Words: ", html);
             Assert.Matches("<input id=\"Editor1_ShowHTML\" type=\"checkbox\"[^>]*RTB_ChangeMode_Editor1", html);
             Assert.Contains("HTML mode", html);
             Assert.Contains("<textarea id=\"Editor1HtmlBox\" name=\"Editor1HtmlBox\"", html);
@@ -199,7 +212,7 @@ namespace MelteTro.Tests
             string form = Get("FileEdit.aspx", IE);
             Assert.Contains("__doPostBack(document.getElementById(&#39;Wrap1_Editor1&#39;).name,&#39;Save&#39;)", form);
             Assert.Contains("id=\"Wrap1_Editor1\" name=\"Wrap1$Editor1\"", form);
-            string text = "<p>Saved at " + DateTime.Now.Ticks + "</p>";
+            string text = "<p>Saved at $$ " + DateTime.Now.Ticks + "</p>";
             string html = PostBack("FileEdit.aspx", IE, "Wrap1$Editor1", text, "__EVENTTARGET", "Wrap1$Editor1", "__EVENTARGUMENT", "Save");
             Assert.Contains("Saved to content/edit1.aspx", html);
             Assert.Contains("<!-- RichTextBox content starts -->" + text + "<!-- RichTextBox content ends -->", File.ReadAllText(file));

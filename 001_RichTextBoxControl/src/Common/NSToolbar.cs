@@ -521,6 +521,7 @@ namespace RichTextBoxControl.Common
 
 			// always add defaults
 			runtimeScript.Add( "RTB_InsertObject", RichTextBoxScript.GetScriptMozilla_InsertObject() );
+			runtimeScript.Add( "RTB_mozillaFindParentTag", RichTextBoxScript.GetScriptMozilla_FindParentTag() );
 
 			// script reference
 			ToolbarElement te;

@@ -449,6 +449,21 @@ namespace RichTextBoxControl.Common
 		}
 
 		/// <summary>
+		/// Emits RTB_mozillaFindParentTag, which the Gecko table commands call for a caret in a text
+		/// node: the nearest enclosing cell or element named tag, else the text node's parent, so
+		/// text in a cell gives that cell.
+		/// </summary>
+		internal static string GetScriptMozilla_FindParentTag() {
+			return @"function RTB_mozillaFindParentTag(tag,node) {
+							for (var item=node.parentNode; item!=null && item.tagName!=null; item=item.parentNode) {
+								if (item.tagName.toUpperCase()=='TD' || item.tagName.toUpperCase()==tag.toUpperCase())
+									return item;
+							}
+							return node.parentNode;
+						}";
+		}
+
+		/// <summary>
 		/// Emits RTB_moveCursorToStart, which takes an element ID. IE collapses a body TextRange to
 		/// its start, and Gecko collapses the iframe selection onto the body's first child at
 		/// offset 0.
