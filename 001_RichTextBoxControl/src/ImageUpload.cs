@@ -8,6 +8,7 @@ using System.Web.UI.HtmlControls;
 using System.Resources;
 using System.IO;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 
 namespace RichTextBoxControl
 {
@@ -207,7 +208,7 @@ namespace RichTextBoxControl
             {
                 int _fileSize = _file.ContentLength;
                 // Check the file size and the file type extension
-                if (_file.ContentType.IndexOf("image") == 0)
+                if (_file.ContentType.IndexOf("image") == 0 && Regex.IsMatch(Path.GetExtension(_file.FileName), @"^\.(gif|jpe?g|png|bmp)$", RegexOptions.IgnoreCase))
                 {
                     if (_fileSize <= FileLimitSize)
                     {
@@ -294,10 +295,18 @@ namespace RichTextBoxControl
         /// </summary>
         protected override void OnPreRender(EventArgs e)
         {
-            _cancel.Attributes.Add("onclick", String.Format("{0}(window)", _onCancelFunction.Value));
-            _close.Attributes.Add("onclick", String.Format("{0}('{1}',window)", _onUploadFunction.Value, _fileName.Value.Replace(@"\", "/")));
+            _cancel.Attributes.Add("onclick", String.Format("{0}(window)", ScriptName(_onCancelFunction.Value)));
+            _close.Attributes.Add("onclick", String.Format("{0}('{1}',window)", ScriptName(_onUploadFunction.Value), HttpUtility.JavaScriptStringEncode(_fileName.Value.Replace(@"\", "/"))));
             _upload.Attributes.Add("onclick", String.Format("if (document.getElementById('{0}').value.length<1) return false; \r\n\t\t\t\t\t\telse document.getElementById('{0}').value='Wait...'", _imageFile.ClientID));
             base.OnPreRender(e);
+        }
+        /// <summary>
+        /// The callback name the request handed in, when it is a plain dotted script name such as
+        /// parent.opener.RTB_upload; anything else calls void.
+        /// </summary>
+        private static string ScriptName(string name)
+        {
+            return Regex.IsMatch(name, @"^[A-Za-z_$][\w$]*(\.[A-Za-z_$][\w$]*)*$") ? name : "void";
         }
     }
 }

@@ -797,7 +797,7 @@ namespace RichTextBoxControl {
 			sb.Append(this.ClientID);
 			sb.Append("_HtmlIsVisible)\n");
 			sb.Append("{\n");
-			sb.Append("alert('" + ToolbarErrorText + "');\n");
+			sb.Append("alert('" + HttpUtility.JavaScriptStringEncode(ToolbarErrorText) + "');\n");
 			sb.Append("return;\n");
 			sb.Append("}\n");
 			sb.Append(this.ClientID + "_x5.focus();\n");
@@ -825,7 +825,7 @@ namespace RichTextBoxControl {
 			sb.Append("{\n");
 			sb.Append("if (");
 			sb.Append(this.ClientID);
-			sb.Append("_HtmlIsVisible){alert('" + ToolbarErrorText + "');\n");
+			sb.Append("_HtmlIsVisible){alert('" + HttpUtility.JavaScriptStringEncode(ToolbarErrorText) + "');\n");
 			sb.Append("return;\n");
 			sb.Append("}\n");
 			sb.Append(this.ClientID + "_x5.focus();\n");
@@ -847,7 +847,7 @@ namespace RichTextBoxControl {
             sb.Append("{\n");
             sb.Append("if (");
             sb.Append(this.ClientID);
-            sb.Append("_HtmlIsVisible){alert('" + ToolbarErrorText + "');\n");
+            sb.Append("_HtmlIsVisible){alert('" + HttpUtility.JavaScriptStringEncode(ToolbarErrorText) + "');\n");
             sb.Append("return;\n");
             sb.Append("}\n");
             sb.Append(this.ClientID + "_x5.focus();\n");

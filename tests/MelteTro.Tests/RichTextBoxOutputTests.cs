@@ -1,6 +1,11 @@
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Web;
 using RichTextBoxControl;
+using RichTextBoxControl.Common;
 using Xunit;
 
 namespace MelteTro.Tests
@@ -11,6 +16,56 @@ namespace MelteTro.Tests
         {
             HttpContext.Current = null;
             return new RichTextBox { ID = "Editor1", Text = html };
+        }
+
+        /// <summary>Runs the script in node and gives what it printed.</summary>
+        static string Node(string script)
+        {
+            string file = Path.GetTempFileName() + ".js";
+            File.WriteAllText(file, script);
+            try
+            {
+                var node = Process.Start(new ProcessStartInfo("node", file) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+                string output = node.StandardOutput.ReadToEnd() + node.StandardError.ReadToEnd();
+                node.WaitForExit();
+                return output.Replace("\r", "");
+            }
+            finally { File.Delete(file); }
+        }
+
+        static string Script(string method)
+        {
+            return (string)typeof(RichTextBoxScript).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        }
+
+        [Fact]
+        public void ScriptsRenameEveryHandlerStopOnlyOnSeparatorsKeepThePortAndEscapeTheErrorText()
+        {
+            string output = Node("var navigator = {appVersion: '5.0'}, counter = {innerHTML: '3'}, document = {getElementById: function () { return counter; }};\n" +
+                Script("GetScriptStripping") + Script("GetScript_WordsSetting") + Script("GetScript_WordCounter") +
+                RichTextBoxScript.ChangeUrl(false) + RichTextBoxScript.Format("Can't format in HTML view") + @"
+                function RTB_HtmlMode_Editor1() { return false; }
+                var editor = {name: 'Editor1_x5', getAttribute: function (a) { return a == 'WordsLimit' ? '3' : 'true'; },
+                    contentWindow: {document: {body: {innerHTML: 'one two three'}}}};
+                var window = {location: {port: '8081', host: 'intranet:8081', href: 'http://intranet:8081/a/b.aspx', protocol: 'http:'}};
+                var alert = console.log;
+                console.log(RTB_stripScript('<img src=""a.gif"" onclick=""f()"" onload=""g()"">'));
+                [115, 32].forEach(function (key) { RTB_GetWordsCount(editor, {which: key, preventDefault: function () { console.log('blocked ' + key); }}); });
+                console.log(RTB_ChangeUrl('/uploadimg/a.gif'));
+                RTB_Format(null, true, 'bold');");
+            Assert.Equal("<img src=\"a.gif\" onclickX=\"f()\" onloadX=\"g()\">\nblocked 32\nhttp://intranet:8081/uploadimg/a.gif\nCan't format in HTML view\n", output);
+        }
+
+        [Fact]
+        public void ListAndColourPropertiesWriteAndReadBackAsText()
+        {
+            PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(typeof(RichTextBox));
+            TypeConverter colours = properties["FontColors"].Converter, list = properties["HyperlinkList"].Converter;
+            Assert.True(colours.CanConvertTo(typeof(string)) && list.CanConvertTo(typeof(string)));
+            string text = colours.ConvertToString(new[] { Color.Red, Color.FromArgb(0x12, 0x34, 0x56) });
+            Assert.Equal("Red,#123456", text);
+            Assert.Equal(Color.FromArgb(0x12, 0x34, 0x56).ToArgb(), ((Color[])colours.ConvertFromString(text))[1].ToArgb());
+            Assert.Equal("", list.ConvertTo(null, typeof(string)));
         }
 
         [Fact]

@@ -233,10 +233,14 @@ namespace MelteTro.Tests
                 Get(url.Substring(1), IE);
             }
             finally { File.Delete(file); }
+            // A quote in the file name is escaped inside the handler's script string.
+            html = Upload("it's.gif", 500);
+            foreach (string saved in Directory.GetFiles(Path.Combine(Example, "uploadimg"), "it's*.gif")) File.Delete(saved);
+            Assert.Matches("RTB_upload\\(&#39;/uploadimg/it\\\\u0027s\\d*\\.gif&#39;,window\\)", html);
         }
 
         [Fact]
-        public void PagesWithoutIdOrServerFormAndTooBigUploadsAreRefused()
+        public void PagesWithoutIdOrServerFormTooBigAndNonImageUploadsAreRefused()
         {
             string html = Send("NoId.aspx", Plain, out int status);
             Assert.Equal(500, status);
@@ -247,6 +251,9 @@ namespace MelteTro.Tests
             html = Upload("big.gif", 100001);
             Assert.Contains("File is too big", html);
             Assert.False(File.Exists(Path.Combine(Example, "uploadimg", "big.gif")));
+            html = Upload("notes.txt", 500);
+            Assert.Contains("Incorrect file type", html);
+            Assert.False(File.Exists(Path.Combine(Example, "uploadimg", "notes.txt")));
         }
     }
 }

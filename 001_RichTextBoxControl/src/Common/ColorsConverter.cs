@@ -56,11 +56,11 @@ namespace RichTextBoxControl.Common
 		}
 		public override bool CanConvertTo(System.ComponentModel.ITypeDescriptorContext context, Type sourceType)
 		{
-			if (sourceType == typeof(Color[]))
+			if (sourceType == typeof(string))
 			{
 				return true;
 			}
-			return base.CanConvertFrom(context, sourceType);
+			return base.CanConvertTo(context, sourceType);
 		}
 		public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
 		{
@@ -74,9 +74,9 @@ namespace RichTextBoxControl.Common
 					{
 						str = str + ",";
 					}
-					// Name gives the known colour name for named colours and hex ARGB digits for
-					// others; the names are joined without spaces.
-					str = str + colorArray[i].Name;
+					// ToHtml gives the colour name for named colours and #RRGGBB for others, which
+					// ConvertFrom reads back; the names are joined without spaces.
+					str = str + System.Drawing.ColorTranslator.ToHtml(colorArray[i]);
 				}
 				return str;
 			}

@@ -34,11 +34,11 @@ namespace RichTextBoxControl.Common
 
         public override bool CanConvertTo(ITypeDescriptorContext context, Type sourceType)
         {
-            if (sourceType == typeof(string[]))
+            if (sourceType == typeof(string))
             {
                 return true;
             }
-            return base.CanConvertFrom(context, sourceType);
+            return base.CanConvertTo(context, sourceType);
         }
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
@@ -54,7 +54,7 @@ namespace RichTextBoxControl.Common
                 }
                 return result;
             }
-            return base.ConvertFrom(context, culture, value);
+            return base.ConvertTo(context, culture, value, destinationType);
         }
     }
 }

@@ -495,7 +495,7 @@ namespace RichTextBoxControl.Common
 		/// <summary>
 		/// Returns script blocks keyed by name, for the caller to emit once per page. Per-tool
 		/// scripts come from enabled default elements in layout order; the shared helpers follow.
-		/// Hashtable.Add throws on a key that is already present.
+		/// A tool listed twice in the layout gives its script once.
 		/// </summary>
 		public Hashtable GetScript()
 		{
@@ -509,7 +509,7 @@ namespace RichTextBoxControl.Common
 				// "RTB_bold".
 				if ((tbbtn != null) && (tbbtn.Enabled) && (tbbtn.ScriptBlock.Length > 0)  && tbbtn.Default)
 				{
-					ht.Add("RTB_"+tbbtn.Name, tbbtn.ScriptBlock);
+					ht["RTB_"+tbbtn.Name] = tbbtn.ScriptBlock;
 				}
 			}
 			// The indexer returns null for a name that was never created, so Build must have run
@@ -1237,7 +1237,7 @@ namespace RichTextBoxControl.Common
 					RTB_editor = editor;
 					// Defaults
 					document.getElementById('RTB_txtImageLocation').value='';
-					document.getElementById('RTB_imageAlignRight').style.borderStyle='outset';
+					document.getElementById('RTB_imageAlignLeft').style.borderStyle='outset';
 					document.getElementById('RTB_imageAlignCentral').style.borderStyle='outset';
 					document.getElementById('RTB_imageAlignRight').style.borderStyle='outset';
 					RTB_image=null;
@@ -2764,6 +2764,7 @@ namespace RichTextBoxControl.Common
 						parentRow=newTable.rows(rowIndex);
 						objReference=parentRow.cells(cellIndex);
 				
+						objReference.id='ura';
 						if (cellIndex < parentRow.cells.length-1) { 
 							var currColSpan = objReference.colSpan ; 
 							var nextCellColSpan = parentRow.cells(cellIndex+1).colSpan; 
@@ -2771,8 +2772,6 @@ namespace RichTextBoxControl.Common
 							var mergeCell = parentRow.cells(cellIndex+1); 
 
 							objReference.innerHTML = objReference.innerHTML + mergeCell.innerHTML; 
-							objReference.id='ura';
-								
 							objReference.colSpan = currColSpan+nextCellColSpan;
 							parentRow.deleteCell(cellIndex + 1); 					
 

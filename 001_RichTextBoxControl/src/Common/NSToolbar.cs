@@ -318,9 +318,8 @@ namespace RichTextBoxControl.Common
 
 					if( te != null )
 					{
-						// A name listed twice in the layout is added twice here; GetScript would
-						// then add the same key twice and Hashtable.Add throws on that, so the
-						// layout needs each name at most once.
+						// A name listed twice in the layout is added twice here; GetScript then
+						// keeps its script once.
 						toolbarElements.Add( te );
 					}
 				}
@@ -515,8 +514,7 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		public Hashtable GetScript()
 		{
-			// Keys become script names; Hashtable.Add throws if a key repeats, so each key may be
-			// added only once per call.
+			// Keys become script names; a button listed twice in the layout gives its script once.
 			Hashtable runtimeScript		= new Hashtable();
 
 			// always add defaults
@@ -535,7 +533,7 @@ namespace RichTextBoxControl.Common
 				// e.g. 'RTB_bold'.
 				if(te != null && te.Enabled && te.ScriptBlock.Length > 0 && te.Default)
 				{
-					runtimeScript.Add( "RTB_" + te.Name, te.ScriptBlock );
+					runtimeScript[ "RTB_" + te.Name ] = te.ScriptBlock;
 				}
 			}
 
@@ -958,7 +956,7 @@ namespace RichTextBoxControl.Common
 				function RTB_ShowImageDialog(editor) {
 					RTB_editor=editor;
 					document.getElementById('RTB_txtImageLocation').value='';
-					document.getElementById('RTB_imageAlignRight').style.borderStyle='outset';
+					document.getElementById('RTB_imageAlignLeft').style.borderStyle='outset';
 					document.getElementById('RTB_imageAlignCentral').style.borderStyle='outset';
 					document.getElementById('RTB_imageAlignRight').style.borderStyle='outset';
 					RTB_image=null;
@@ -1130,7 +1128,7 @@ namespace RichTextBoxControl.Common
 					var range;
 					if (sel.rangeCount>0) {
 						range = sel.getRangeAt(0);
-					} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);}
+					} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 					var container = range.startContainer;
 					if (container.nodeType!=3) {
 					} else {container=container.parentNode;}
@@ -1148,7 +1146,7 @@ namespace RichTextBoxControl.Common
 							var range;
 							if (sel.rangeCount>0) {
 								range = sel.getRangeAt(0);
-							} else {sel.collapse(editor.contentWindow.document.getElementsByTagName('body')[0].firstChild,0);}
+							} else {sel.collapse(editor.contentWindow.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 							var container = range.startContainer;
 							var st = range.startOffset;
 							var tar = document.getElementById('RTB_frameName');
@@ -1255,7 +1253,7 @@ namespace RichTextBoxControl.Common
 										var range;
 										if (sel.rangeCount>0) {
 											range = sel.getRangeAt(0);
-										} else {sel.collapse(editor.contentWindow.document.getElementsByTagName('body')[0].firstChild,0);}
+										} else {sel.collapse(editor.contentWindow.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 										sel.removeAllRanges();
 										range.deleteContents();
 										var container = range.startContainer;
@@ -2102,7 +2100,7 @@ namespace RichTextBoxControl.Common
 					var range;
 					if (sel.rangeCount>0) {
 						range = sel.getRangeAt(0);
-					} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);}
+					} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 					sel.removeAllRanges();
 					range.deleteContents();
 					var container = range.startContainer;
@@ -2146,7 +2144,7 @@ namespace RichTextBoxControl.Common
 					var range;
 					if (sel.rangeCount>0) {
 						range = sel.getRangeAt(0);
-					} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);}
+					} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 					sel.removeAllRanges();
 					range.deleteContents();
 					var container = range.startContainer;
@@ -2323,7 +2321,7 @@ namespace RichTextBoxControl.Common
 					var range;
 					if (sel.rangeCount>0) {
 						range = sel.getRangeAt(0);
-					} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);}
+					} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 										sel.removeAllRanges();
 										range.deleteContents();
 										var container = range.startContainer;
@@ -2439,7 +2437,7 @@ namespace RichTextBoxControl.Common
 						var range;
 						if (sel.rangeCount>0) {
 							range = sel.getRangeAt(0);
-						} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);}
+						} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 										sel.removeAllRanges();
 										range.deleteContents();
 										var container = range.startContainer;
@@ -2496,7 +2494,7 @@ namespace RichTextBoxControl.Common
 					var range;
 					if (sel.rangeCount>0) {
 						range = sel.getRangeAt(0);
-					} else {sel.collapse(editor.contentWindow.document.getElementsByTagName('body')[0].firstChild,0);}
+					} else {sel.collapse(editor.contentWindow.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 					sel.removeAllRanges();
 					var pos = range.startOffset;
 					var container = range.startContainer;
@@ -2544,10 +2542,9 @@ namespace RichTextBoxControl.Common
 			ToolbarButton x		= new ToolbarButton("movebackwards",true);
 			x.ClientOnClickFunction = "RTB_MoveBackwards";
 			x.Title				= _resources.GetString("Toolbar_SendBackwards");
-			// Scans every element for the highest numeric inline z-index, starting from 0; an
-			// empty z-index parses to NaN, fails the comparison and is ignored. An absolutely
-			// positioned target gets that value plus one, so a highest value of 3 gives 4, and the
-			// caret is then placed after the target.
+			// Uses the negated comparison, keeping an element's z-index whenever it is at or below
+			// the running value, which starts at 0; the result maps to 0 when at most 1 and
+			// otherwise drops by one. Only an absolutely positioned target receives it.
 			x.ScriptBlock		=  
 				@"
 				function RTB_MoveBackwards(editor,htmlmode)
@@ -2578,11 +2575,11 @@ namespace RichTextBoxControl.Common
 					var maxZindex=0;
 					for (var i = 0; i < elm.length; i++) {
 						el = elm[i];
-						if ((parseFloat(el.style.zIndex)-maxZindex)>=0) {
+						if (-(parseFloat(el.style.zIndex)-maxZindex)>=0) {
 							maxZindex=parseFloat(el.style.zIndex);
 						}
 					}
-					maxZindex++;
+					maxZindex = (maxZindex<=1) ? 0 : maxZindex-1;
 					if (objReference.tagName.toUpperCase()!='BODY') {
 						if (objReference.style.position == 'absolute')
 						{
@@ -2610,9 +2607,10 @@ namespace RichTextBoxControl.Common
 			ToolbarButton x		= new ToolbarButton("bringforwards",true);
 			x.ClientOnClickFunction = "RTB_BringForwards";
 			x.Title				= _resources.GetString("Toolbar_BringForwards");
-			// Uses the negated comparison, keeping an element's z-index whenever it is at or below
-			// the running value, which starts at 0; the result maps to 0 when at most 1 and
-			// otherwise drops by one. Only an absolutely positioned target receives it.
+			// Scans every element for the highest numeric inline z-index, starting from 0; an
+			// empty z-index parses to NaN, fails the comparison and is ignored. An absolutely
+			// positioned target gets that value plus one, so a highest value of 3 gives 4, and the
+			// caret is then placed after the target.
 			x.ScriptBlock		=  
 				@"
 				function RTB_BringForwards(editor,htmlmode)
@@ -2643,11 +2641,11 @@ namespace RichTextBoxControl.Common
 					var maxZindex=0;
 					for (var i = 0; i < elm.length; i++) {
 						el = elm[i];
-						if (-(parseFloat(el.style.zIndex)-maxZindex)>=0) {
+						if ((parseFloat(el.style.zIndex)-maxZindex)>=0) {
 							maxZindex=parseFloat(el.style.zIndex);
 						}
 					}
-					maxZindex = (maxZindex<=1) ? 0 : maxZindex-1;
+					maxZindex++;
 					if (objReference.tagName.toUpperCase()!='BODY') {
 						if (objReference.style.position == 'absolute')
 						{
@@ -2716,12 +2714,13 @@ namespace RichTextBoxControl.Common
 					var range;
 					if (sel.rangeCount>0) {
 						range = sel.getRangeAt(0);
-					} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);}
+					} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 					//sel.removeAllRanges();
 					var container = range.startContainer;
 					if (container.nodeType==3)
 						container = RTB_mozillaFindParentTag('table',container);
 					var elmTable;
+					RTB_TableCell=null;
 					switch(container.tagName.toUpperCase())
 					{
 						case 'TD' :	
@@ -2832,7 +2831,7 @@ namespace RichTextBoxControl.Common
 					var range;
 					if (sel.rangeCount>0) {
 						range = sel.getRangeAt(0);
-					} else {sel.collapse(editor.contentWindow.document.getElementsByTagName('body')[0].firstChild,0);}
+					} else {sel.collapse(editor.contentWindow.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 					sel.removeAllRanges();
 					var container = range.startContainer;
 					if (container.nodeType==3)
@@ -2980,7 +2979,7 @@ namespace RichTextBoxControl.Common
 								var range;
 								if (sel.rangeCount>0) {
 									range = sel.getRangeAt(0);
-								} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);}
+								} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 								sel.removeAllRanges();
 								var container = range.startContainer;
 								if (container.nodeType==3)
@@ -3015,7 +3014,7 @@ namespace RichTextBoxControl.Common
 										for (j=0; j < newRow.cells.length; j++) 
 										{
 											td = rtb_ID.document.createElement('td');
-											td.colspan = newRow.cells[j].colsapn;
+											td.colSpan = newRow.cells[j].colSpan;
 											br =rtb_ID.document.createElement('br');
 											td.appendChild(br);
 											tr.appendChild(td);
@@ -3078,7 +3077,7 @@ namespace RichTextBoxControl.Common
 						var range;
 						if (sel.rangeCount>0) {
 							range = sel.getRangeAt(0);
-						} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);}
+						} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 						sel.removeAllRanges();
 						var container = range.startContainer;
 						if (container.nodeType==3)
@@ -3185,7 +3184,7 @@ namespace RichTextBoxControl.Common
 										switch(container.tagName)
 										{
 											case 'TR' :	
-												var parentTable=container.parentNode.parentNode;
+												var parentTable=container.parentNode;
 												parentTable.removeChild(container);
 												break;
 											case 'TD' :
@@ -3524,7 +3523,7 @@ namespace RichTextBoxControl.Common
 						window.moveTo(parentTable.oldX,parentTable.oldY);
 						}
 					left = RTB_offsetLeft(parentTable);
-					top = RTB_offsetTop(parentTable);
+					var top = RTB_offsetTop(parentTable);
 					document.body.scrollTop=top;
 					document.body.scrollLeft=left;
 					document.documentElement.scrollTop=top;

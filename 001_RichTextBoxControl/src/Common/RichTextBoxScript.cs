@@ -65,7 +65,7 @@ namespace RichTextBoxControl.Common
 							key = e.which;
 						}
 					else key=0;
-					var separatorTest = new RegExp('(\s|[-+=*()<>{};:., ]|(\/\/))+','g');
+					var separatorTest = new RegExp('(\\s|[-+=*()<>{};:., ]|(\/\/))+','g');
 					var isSeparator = separatorTest.test(String.fromCharCode(key))||key==13;
 					var count = parseFloat(document.getElementById(rtbName+'_wordCounter').innerHTML);
 					if (isNaN(count)||count<=limit-1) {
@@ -92,7 +92,7 @@ namespace RichTextBoxControl.Common
 					for (var i = elemLength; i>=limit; i--) {
 						tmp = wordsArray[i].replace(/\[/g,'');
 						tmp = wordsArray[i].replace(']','');
-						var r = new RegExp('(([-+=*(){}:;,.](\s)?)|(\/\/)|(&nbsp)|(\s))?('+wordsArray[i]+')(([-+=*(){}:;.,](\s)?)|(\/\/)|(&nbsp)|(\s))?','g');
+						var r = new RegExp('(([-+=*(){}:;,.](\\s)?)|(\/\/)|(&nbsp)|(\\s))?('+wordsArray[i]+')(([-+=*(){}:;.,](\\s)?)|(\/\/)|(&nbsp)|(\\s))?','g');
 						while ((arr = r.exec(val)) != null) {
 							var j;
 						}
@@ -418,7 +418,7 @@ namespace RichTextBoxControl.Common
 							if (sel.rangeCount>0) { 
 								range = sel.getRangeAt(0);
 								range.deleteContents();
-							} else {sel.collapse(editor.contentWindow.document.getElementsByTagName('body')[0].firstChild,0);}
+							} else {sel.collapse(editor.contentWindow.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 							var container = range.startContainer;
 							sel.removeAllRanges();
 							var pos = range.startOffset;
@@ -608,8 +608,8 @@ namespace RichTextBoxControl.Common
 		internal static string GetRemoveMSWordMarkup(){
 
 			// The first pass removes the class from any element whose className contains "mso"
-			// (case-insensitive) and also removes its lang. The text pass drops line breaks,
-			// removes namespaced tags such as <o:p> and xml tags, turns an empty nbsp paragraph
+			// (case-insensitive) and removes every element's lang and style. The text pass drops line
+			// breaks, removes namespaced tags such as <o:p> and xml tags, turns an empty nbsp paragraph
 			// into two BR, and collapses spaces. It also turns STRONG into B and EM into I, each
 			// followed by a space, and trims one edge whitespace character. Finally it unwraps
 			// attribute-less font or span tags that hold only text, so "<span>Hi</span>" becomes
@@ -626,11 +626,11 @@ namespace RichTextBoxControl.Common
 
 						var rgexp=new RegExp('mso','gi');
 						if (rgexp.exec(className)) {
-							element.removeAttribute('className','',0);
+							element.removeAttribute((document.all)?'className':'class','',0);
 						}
 
 						element.removeAttribute('lang','',0);
-						element.removeAttribute('stylw','',0);
+						element.removeAttribute('style','',0);
 					}	
 			
 					var htmlText = editdoc.body.innerHTML;
@@ -640,7 +640,7 @@ namespace RichTextBoxControl.Common
 					htmlText = htmlText.replace(/\n/g, '');
 					htmlText = htmlText.replace(/\t/g, ' ');
 					htmlText = htmlText.replace(/<\/?\w+:[^>]*>/gi, '');
-					htmlText = htmlText.replace(/<\\?\??xml[^>]>/gi, '');
+					htmlText = htmlText.replace(/<\\?\??xml[^>]*>/gi, '');
 					htmlText = htmlText.replace(/<p>&nbsp;<\/p>/gi, '<BR><BR>');
 					//htmlText = htmlText.replace(/&nbsp;/gi, ' ');
 					htmlText = htmlText.replace(/[ ]+/g, ' ');
@@ -747,8 +747,8 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		public static string ProcessReturn()
 		{
-			// IE pastes the markup into the selection range. The Gecko branch inserts the same
-			// string as a text node and then restores the range.
+			// IE pastes the markup into the selection range. The Gecko branch deletes the selection,
+			// inserts a br element at the range and then restores the range.
 			return @"
 				function RTB_processReturn(editor)
 				{
@@ -760,9 +760,9 @@ namespace RichTextBoxControl.Common
 					sel.select();
 					} else {
 						sel = editor.getSelection();
-						sel.deleteAllRanges();
+						sel.deleteFromDocument();
 						range = sel.getRangeAt(0);
-						range.insertNode(editor.document.createTextNode(text));
+						range.insertNode(editor.document.createElement('br'));
 						sel.addRange(range);
 					}
 					return false;
@@ -867,8 +867,8 @@ namespace RichTextBoxControl.Common
 					}
 			";
 
-			// The text is placed verbatim inside a single-quoted JavaScript literal.
-			ret = ret.Replace("TOOLBARERRORTEXT",toolbarErrorText);
+			// The text is escaped for the single-quoted JavaScript literal it is placed in.
+			ret = ret.Replace("TOOLBARERRORTEXT",System.Web.HttpUtility.JavaScriptStringEncode(toolbarErrorText));
 
 			return ret;
 
@@ -937,7 +937,7 @@ namespace RichTextBoxControl.Common
 		public static string InsertTable()
 		{
 			// In IE, the first cell gets the temporary ID 'ura', the table's outerHTML is pasted
-			// at the selection, and the cell is found again by that ID. The ID is then cleared and
+			// at the selection (or replaces a selected control), and the cell is found again by that ID. The ID is then cleared and
 			// the caret moved into the cell. In Gecko nothing happens unless both counts are
 			// positive; each cell gets a br, the table goes in at the range, and the caret is
 			// placed before the first cell's br.
@@ -961,7 +961,7 @@ namespace RichTextBoxControl.Common
 										newTable.width = 25 * columns;
 										if (rtb_ID.document.selection.type=='Control')
 										{
-											sel.pasteHTML(newTable.outerHTML);
+											rtb_ID.document.selection.createRange().item(0).outerHTML = newTable.outerHTML;
 										}
 										else
 										{
@@ -979,7 +979,7 @@ namespace RichTextBoxControl.Common
 						var sel = rtb_ID.getSelection();
 							if (sel.rangeCount>0) {
 								range = sel.getRangeAt(0);
-							} else {sel.collapse(rtb_ID.document.getElementsByTagName('body')[0].firstChild,0);}
+							} else {sel.collapse(rtb_ID.document.getElementsByTagName('body')[0].firstChild,0);range = sel.getRangeAt(0);}
 						sel.removeAllRanges();
 						range.deleteContents();
 						var container = range.startContainer;
@@ -1174,7 +1174,7 @@ namespace RichTextBoxControl.Common
 
 		var text = content;
 
-		var regExp1 = new RegExp('(<[^><]*\\son[A-Za-z]*)(\\s*=)',reg_options);
+		var regExp1 = new RegExp('(\\son[A-Za-z]*)(\\s*=)(?=[^><]*>)',reg_options);
 		var newText = text.replace(regExp1, '$1' + letter + '$2');
 
 		var regExp1 = new RegExp('(<\\s*a[^><]*href)(\\s*=\\s*[\""|\']?\\s*javascript)',reg_options);
@@ -1380,7 +1380,7 @@ namespace RichTextBoxControl.Common
 			buff.Append(@"if (port==80||port=='') {
 									rez=url.replace(re,prot+'//'+host+'/');
 								} else {
-									rez=url.replace(re,prot+'//'+host+port+'/');
+									rez=url.replace(re,prot+'//'+host+'/');
 								}");
 			buff.Append(@"} else {");
 			buff.Append(@"var httpRe = /^http/gi;");
