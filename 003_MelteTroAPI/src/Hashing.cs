@@ -26,8 +26,11 @@ namespace MelteTro.API
 
             Encoding enc = Encoding.UTF8;
             byte[] buffer = enc.GetBytes(text);
-            var cryptoTransformSha1 = new SHA1CryptoServiceProvider();
-            string str = BitConverter.ToString(cryptoTransformSha1.ComputeHash(buffer)).Replace("-", "");
+            string str;
+            using (var cryptoTransformSha1 = new SHA1CryptoServiceProvider())
+            {
+                str = BitConverter.ToString(cryptoTransformSha1.ComputeHash(buffer)).Replace("-", "");
+            }
             Logger.LogToAPILogFile("Finished Hashing CalculateSHA1");
             return str.ToLower();
         

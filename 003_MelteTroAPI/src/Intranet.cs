@@ -95,7 +95,8 @@ namespace MelteTro.API
             _Callback = factory.CreateChannel();
         }
         /// <summary>
-        /// Guards _Intranets. BeginRequest and EndRequest enter it with a ten-second timeout.
+        /// Guards _Intranets. BeginRequest and EndRequest enter it with a ten-second timeout,
+        /// GetIntranet's reads without one.
         /// </summary>
         private static object _intranetLock = new object();
 
@@ -362,8 +363,11 @@ namespace MelteTro.API
             {
                 Logger.LogToAPILogFile("Intranet class GetIntranet already exists in _Intranets list = " + context.Request.RawUrl ?? "Null");
                 _id = (Guid)context.Items["IntranedContextGuid"];
-                if (_Intranets.ContainsKey(_id))
-                    return _Intranets[_id];
+                lock (_intranetLock)
+                {
+                    if (_Intranets.ContainsKey(_id))
+                        return _Intranets[_id];
+                }
             }
 
             Logger.LogToAPILogFile("Intranet class GetIntranet does not exists in _Intranets list, IntranedContextGuid which failed= " + context.Items["IntranedContextGuid"] ?? "Null");
@@ -371,7 +375,10 @@ namespace MelteTro.API
             _id = (Guid)context.Items["IntranedContextGuid"];
             // Throws KeyNotFoundException when BeginRequest could not take the lock and so did not
             // register the instance.
-            return _Intranets[_id];
+            lock (_intranetLock)
+            {
+                return _Intranets[_id];
+            }
 
 
             
@@ -687,8 +694,8 @@ namespace MelteTro.API
         }
 
         /// <summary>
-        /// On any exception, the messages and stack traces of the whole InnerException chain are
-        /// HTML-encoded into the response and the response is ended. In ASP.NET, ending the
+        /// On any exception, the whole exception with its InnerException chain goes to the log, the
+        /// visitor gets a plain message and the response is ended. In ASP.NET, ending the
         /// response aborts the thread, so the lines after the catch do not run in that case.
         /// </summary>
         private IntranetUser LoadUserWithLoginRedirect()
@@ -706,16 +713,8 @@ namespace MelteTro.API
             }
             catch (Exception ex)
             {
-                response.Write("Unable to find the active user for this request, an Exception ocurred:</br>");
-                while (ex != null)
-                {
-                    response.Write(HttpUtility.HtmlEncode(ex.Message) + "<br>");
-                    // The line breaks in the stack trace are replaced after encoding, so the
-                    // inserted br tags stay as markup.
-                    response.Write(HttpUtility.HtmlEncode(ex.StackTrace).Replace("\r\n", "<br>"));
-                    response.Write("<br>===================<br>");
-                    ex = ex.InnerException;
-                }
+                Logger.LogToAPILogFile("Intranet class LoadUserWithLoginRedirect exception= " + ex.ToString());
+                response.Write("Unable to find the active user for this request, an Exception ocurred.</br>");
                 _Context.Response.End();
             }
 

@@ -126,18 +126,21 @@ namespace MelteTro.API {
             }
 
             DateTime lastCheck = DateTime.MinValue;
-            if (!_wirteCheck.ContainsKey(filename))
+            lock (_wirteCheck)
             {
-                _wirteCheck.Add(filename, DateTime.MinValue);
+                if (!_wirteCheck.ContainsKey(filename))
+                {
+                    _wirteCheck.Add(filename, DateTime.MinValue);
+                }
+                else
+                {
+                    lastCheck = _wirteCheck[filename];
+                }
             }
-            else
-            {
-                lastCheck = _wirteCheck[filename];
-            }           
 
-            // Only the empty path with a recorded check time is throttled: such a call within one
-            // second of that time returns early.
-            if (filename.Equals(String.Empty) && lastCheck != DateTime.MinValue)
+            // Only a resolved path with a recorded check time is throttled: such a call within one
+            // second of the time its file was found missing returns early.
+            if (!filename.Equals(String.Empty) && lastCheck != DateTime.MinValue)
             {
                 DateTime dt = DateTime.UtcNow;
                 if (dt.Subtract(lastCheck).TotalSeconds < 1)
@@ -148,14 +151,17 @@ namespace MelteTro.API {
             
             //logging to the log file should only be done by one thread at a time
             object _writeLock = null;
-            if (_wirteLocks.ContainsKey(filename))
+            lock (_wirteLocks)
             {
-                _writeLock = _wirteLocks[filename];
-            }
-            else
-            {
-                _writeLock = new object();
-                _wirteLocks.Add(filename, _writeLock);
+                if (_wirteLocks.ContainsKey(filename))
+                {
+                    _writeLock = _wirteLocks[filename];
+                }
+                else
+                {
+                    _writeLock = new object();
+                    _wirteLocks.Add(filename, _writeLock);
+                }
             }
             
             StreamWriter SW = null;
@@ -169,7 +175,7 @@ namespace MelteTro.API {
                 // 2; a later call with -2 also writes at 0.
                 if (indentChange < 0)
                 {
-                    _indent += indentChange;
+                    Interlocked.Add(ref _indent, indentChange);
                     if (_indent < 0)
                     {
                         _indent = 0;
@@ -198,7 +204,7 @@ namespace MelteTro.API {
                         friendlyName + ", " +
                         threadName + ") - " +
                         string.Empty.PadRight(_indent) + text);
-                    _logID++;
+                    Interlocked.Increment(ref _logID);
 
                     if (includeStackTrace)
                     {
@@ -212,7 +218,7 @@ namespace MelteTro.API {
                 else if (!filename.Equals(string.Empty))
                 {
                     // Stamps the time the resolved path was found without a file.
-                    _wirteCheck[filename] = DateTime.UtcNow;
+                    lock (_wirteCheck) { _wirteCheck[filename] = DateTime.UtcNow; }
                 }
             }
             catch (Exception) { }
@@ -224,7 +230,7 @@ namespace MelteTro.API {
                 // The positive indent is applied even when nothing was written or the write threw.
                 if (indentChange > 0)
                 {
-                    _indent += indentChange;
+                    Interlocked.Add(ref _indent, indentChange);
                 }
                 // Reached only after TryEnter succeeded, so the lock is always held here.
                 Monitor.Exit(_writeLock);

@@ -61,9 +61,11 @@ namespace MelteTro.Tests
         public void AnonymousVisitorIsSentToTheLoginPage()
         {
             using (HttpWebResponse response = Send(App + "Users.aspx?job=current", new CookieContainer()))
+            using (var reader = new StreamReader(response.GetResponseStream()))
             {
                 Assert.Equal(HttpStatusCode.Found, response.StatusCode);
                 Assert.Equal("/login.aspx?ReturnURL=/apps/api/ExampleApp/Users.aspx?job=current", response.Headers["Location"]);
+                Assert.DoesNotContain(" at MelteTro.API.", reader.ReadToEnd());
             }
         }
 
