@@ -694,8 +694,8 @@ namespace MelteTro.API
         }
 
         /// <summary>
-        /// On any exception, the whole exception with its InnerException chain goes to the log, the
-        /// visitor gets a plain message and the response is ended. In ASP.NET, ending the
+        /// On any exception, the messages and stack traces of the whole InnerException chain go to
+        /// the log, the visitor gets a plain message and the response is ended. In ASP.NET, ending the
         /// response aborts the thread, so the lines after the catch do not run in that case.
         /// </summary>
         private IntranetUser LoadUserWithLoginRedirect()
@@ -713,8 +713,13 @@ namespace MelteTro.API
             }
             catch (Exception ex)
             {
-                Logger.LogToAPILogFile("Intranet class LoadUserWithLoginRedirect exception= " + ex.ToString());
                 response.Write("Unable to find the active user for this request, an Exception ocurred.</br>");
+                while (ex != null)
+                {
+                    // The messages and stack traces of the whole chain go to the log, not to the visitor.
+                    Logger.LogToAPILogFile("Intranet class LoadUserWithLoginRedirect exception= " + ex.Message + "\r\n" + ex.StackTrace);
+                    ex = ex.InnerException;
+                }
                 _Context.Response.End();
             }
 
