@@ -75,7 +75,7 @@ namespace MelteTro.API.iDAPIInternal
         public static bool VerifySignature(string textData, string signatureBase64)
         {
             DBSystemLog.WriteToLogFile(true, "APILog.log", "Started APISigner VerifySignature textData=" + (textData ?? "Null") + " signatureBase64=" + (signatureBase64 ?? "Null"));
-            string cfrFolder = HttpContext.Current.Server.MapPath("/cfr/api/");
+            string cfrFolder = AppDomain.CurrentDomain.BaseDirectory + "cfr\\api\\";
             string pubPath = cfrFolder + "api-public.xml";
 
             RSACryptoServiceProvider key = new RSACryptoServiceProvider();

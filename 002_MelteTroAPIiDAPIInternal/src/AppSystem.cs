@@ -3,7 +3,7 @@
  * case-insensitively with the invariant culture. Contexts are added or removed by name. A WCF
  * service operation attaches the caller's callback channel through RegisterApplicationContext.
  * TryCheckApplicationExists handles names not yet registered: it checks the disk, polls for the
- * registry to fill, and as a last resort clears the registry and adds the entry itself.
+ * registry to fill, and as a last resort adds the entry itself, leaving the other apps' entries.
  */
 using System;
 using System.Collections.Concurrent;
@@ -108,13 +108,6 @@ namespace MelteTro.API.iDAPIInternal
 				// reload apps
 				DBSystemLog.WriteToLogFile(true, "APILog.log", "TryCheckApplicationExists Could not find " + appName + " - Reloading Applications");
 				this.WaitUntilApplicationsPopulate(appName);
-				if (Current.Applications.ContainsKey(appName) == false) // timeout occurred most likely, empty out
-				{
-					// Clearing drops every app's context and callback, not just this one, before
-					// polling again.
-					Current.ClearApplications();
-					this.WaitUntilApplicationsPopulate(appName);
-				}
 
 				if (Current.Applications.ContainsKey(appName) == false)
 				{

@@ -27,13 +27,14 @@ namespace MelteTro.API.iDAPIInternal
         }
 
         /// <summary>
-        /// Get the item based on the key from the cache
+        /// Get the item based on the key from the cache, or null when the key has none
         /// </summary>
         /// <param name="key"></param>
         /// <returns></returns>
         public static iDCMSData Get(Guid key)
         {
             var cachedItem = CacheableKeyValuePair.GetPair(key.ToString());
+            if (cachedItem == null) return null;
             var toReturn = new iDCMSData(cachedItem.Pair.Value);
             return toReturn;
         }

@@ -3,9 +3,9 @@
  * it in a static dictionary keyed by the type name and hooks the host's Closed and Faulted events.
  * Both handlers read the dead host's base addresses and call ActivateService again with them, so a
  * closed or faulted host is replaced by a new one on the same addresses. Calling ActivateService
- * while a host is stored first closes that host, or aborts it if faulted, before opening the
- * replacement. ExtendedServiceHost adds helpers for checking and adding metadata exchange
- * endpoints.
+ * while a host is stored first unhooks that host's handlers and closes it, or aborts it if
+ * faulted, before opening the replacement. ExtendedServiceHost adds helpers for checking and
+ * adding metadata exchange endpoints.
  */
 using System;
 using System.Collections.Generic;
@@ -30,7 +30,7 @@ namespace MelteTro.API.iDAPIInternal
 	{
 		private static ExtendedServiceHost<T> WcfServiceHost { get; set; }
 
-		public ExtendedServiceHost() : base() { }
+		public ExtendedServiceHost() : base(typeof(T)) { }
 
         // this will only create a new servicehost for this instance
 		public ExtendedServiceHost(params Uri[] baseAddresses)
@@ -83,7 +83,7 @@ namespace MelteTro.API.iDAPIInternal
 						break;
 
 					case "https":
-						binding = new WSHttpBinding();
+						binding = new WSHttpBinding(SecurityMode.Transport);
 						break;
 
 					case "net.tcp":
@@ -131,14 +131,16 @@ namespace MelteTro.API.iDAPIInternal
                 if (ServiceHostInstance.ContainsKey(typeof(T).ToString()))
                 {
                     ExtendedServiceHost<T> wcfServiceHost = ServiceHostInstance[typeof(T).ToString()];
-                    // The entry is removed before Close: closing raises the host's Closed event,
-                    // whose handler calls ActivateService again, and that nested call must not
-                    // find this host.
+                    // The entry is removed and the host's handlers unhooked before Close: closing
+                    // raises the host's Closed event, whose handler would call ActivateService
+                    // again and open a second host on the addresses this call opens below.
                     ServiceHostInstance.Remove(typeof(T).ToString());
 
                     if (wcfServiceHost != null)
                     {
 						MelteTro.Core.DBSystemLog.WriteToLogFile(true, "APILog.log", "HostHelper ActivateService service RESTARTING for " + typeof(T).ToString());
+                        wcfServiceHost.Closed -= new EventHandler(Host_StateClosed);
+                        wcfServiceHost.Faulted -= new EventHandler(Host_StateFaulted);
                         bool closed = false;
                         // Close is skipped for a faulted host, and the finally block aborts the
                         // host whenever Close was skipped or threw.
@@ -221,9 +223,11 @@ namespace MelteTro.API.iDAPIInternal
 			try {
 				ServiceHost svcHost = (ServiceHost)sender;
 				// Addresses are copied before Abort so the replacement can open on the same
-				// endpoints.
+				// endpoints. Abort raises Closed, so the Closed handler is unhooked first, or it
+				// would open a replacement of its own.
 				Uri[] baseAddresses = svcHost.BaseAddresses.ToArray();
 
+				svcHost.Closed -= new EventHandler(Host_StateClosed);
 				svcHost.Abort();
 				HostHelper<T>.ActivateService(baseAddresses);
 			}

@@ -645,13 +645,12 @@ namespace MelteTro.API.iDAPIInternal
         /// </summary>
         private Dictionary<string, CmsComponentProperty> LoadComponentProperties(XmlNode component)
         {
-            // Builds a dictionary of properties keyed by uniqueKey. Children are not filtered by
-            // type here, so a comment or text child fails the cast in the foreach, outside the
-            // try; the exception reaches LoadComponents, which then skips the whole component.
+            // Builds a dictionary of properties keyed by uniqueKey. As in LoadComponents, OfType
+            // skips comments and text children, so only element children are read as properties.
             DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalApplication LoadComponentProperties component = " + component.Name ?? " Null");
             Dictionary<string, CmsComponentProperty> componentProperties = new Dictionary<string, CmsComponentProperty>();
 
-            foreach (XmlElement property in component.ChildNodes)
+            foreach (XmlElement property in component.ChildNodes.OfType<XmlElement>())
             {
                 try
                 {
@@ -916,14 +915,14 @@ namespace MelteTro.API.iDAPIInternal
         /// <param name="folderName">The application's folder name</param>
         public InternalApplication(string folderName, bool loadComponents)
         {
-            // Sets only the folder: name, vendor, version and license stay unset. The physical
-            // path is set only when loadComponents is true, while the workflow actions are loaded
-            // either way.
+            // Sets only the folder and the physical path: name, vendor, version and license stay
+            // unset. The components are loaded only when loadComponents is true, while the
+            // workflow actions are loaded either way.
             DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalApplication Constructor folderName= " + folderName ?? "Null" + "loadComponents= " + loadComponents);
             _Folder = folderName;
+            _ApplicationPhysialPath = PhysicalApiInstallPath + @"\" + folderName + @"\www";
             if (loadComponents)
             {
-                _ApplicationPhysialPath = PhysicalApiInstallPath + @"\" + folderName + @"\www";
                 LoadComponents();
             }
 

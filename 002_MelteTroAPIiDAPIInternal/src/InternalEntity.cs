@@ -243,18 +243,19 @@ namespace MelteTro.API.iDAPIInternal
                         // actor id.
                         IntranetFile iFile = new InternalFile(this, file, this.RequestedByActorId);
                         // Files are keyed by title. A second file with the same title makes Add
-                        // throw; the catch below logs it, so the result holds only the files added
-                        // before that one.
+                        // throw; the catch below logs it and throws it on, so no partial list is
+                        // returned.
                         fileList.Add(iFile.Title, iFile);
                     }
                 }
                 catch (Exception err)
                 {
-                     // The loop's exceptions are logged and swallowed, so callers always get a
-                     // dictionary back from this method.
+                     // The loop's exceptions are logged and rethrown, so GetFiles keeps no
+                     // partial dictionary.
                      dbsyslog.WriteToLogFile(true, "APILog.log",
                    "Started InternalEntity LoadFiles Exception "+err.Message);
                    MelteTro.Core.PageError.LogError(err);
+                   throw;
                 }
 
             }
@@ -842,7 +843,7 @@ namespace MelteTro.API.iDAPIInternal
                     if (path2[i] == "api")
                         loc = i;
                 }
-                newPath = "/" + String.Join("/", path2, 0, loc) + "/" +
+                newPath = String.Join("/", path2, 0, loc) + "/" +
                           String.Join("/", path2, loc + 1, path2.Length - (loc + 1));
                 
             }

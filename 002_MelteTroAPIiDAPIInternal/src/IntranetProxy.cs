@@ -247,11 +247,11 @@ namespace MelteTro.API.iDAPIInternal
 			if (user == null)
 			{
 				// With no signed-in user, the response is redirected to the login page for the
-				// configured security type with the current path appended as is:
+				// configured security type with the current path appended URL-encoded:
 				// /apps/report.aspx?id=4 gives the login page followed by
-				// ?ReturnURL=/apps/report.aspx?id=4.
+				// ?ReturnURL=%2fapps%2freport.aspx%3fid%3d4.
 				var loginURL = FrontEndSecurity.LoginPageForType(FrontEndSecurity.SecurityType);
-				loginURL = loginURL + "?ReturnURL=" + context.Request.PathAndQuery;
+				loginURL = loginURL + "?ReturnURL=" + System.Web.HttpUtility.UrlEncode(context.Request.PathAndQuery);
 
 				DBSystemLog.WriteToLogFile(true, "APILog.log", "Started IntranetProxy LoadUser redirecting to loginURL from ID if user is not logged in " + loginURL);
 				context.Response.Redirect(loginURL);

@@ -160,6 +160,22 @@ namespace MelteTro.Tests
         }
 
         [Fact]
+        public void AnAppFoundOnDiskJoinsTheRegistryBesideTheOthers()
+        {
+            AppSystem.Current.AddApplicationContext("OtherApp");
+            try
+            {
+                Assert.True(AppSystem.Current.TryCheckApplicationExists(_app.Folder));
+                Assert.True(AppSystem.Current.Applications.ContainsKey("OtherApp"));
+            }
+            finally
+            {
+                AppSystem.Current.RemoveApplicationContext("OtherApp");
+                AppSystem.Current.RemoveApplicationContext(_app.Folder);
+            }
+        }
+
+        [Fact]
         public void SubsiteLineageCheck()
         {
             Assert.True(InternalApplication.CheckIfSubsiteLineageExists("/0/1/"));
@@ -233,9 +249,30 @@ namespace MelteTro.Tests
             Assert.Throws<InvalidOperationException>(() => _app.Proxy.LoadEntity(2, ghost));
 
             Assert.Equal(2, _app.Proxy.FindSubsite("/sites/hr/page.aspx", User(2)).ID);
+            Assert.Equal(2, _app.Proxy.FindSubsite("/sites/hr/api/page.aspx", User(2)).ID);
             Assert.Equal(1, _app.Proxy.FindSubsite("/elsewhere/page.aspx", User(2)).ID);
             Assert.Equal(new[] { 1, 2 }, _app.Proxy.ListSubsites(User(2)).Select(s => s.ID));
             Assert.Equal("/themes/hr/20260201120000/style.aspx?aid=-1&sid=1", _app.Proxy.GetThemePath(2, User(2)));
+        }
+
+        [Fact]
+        public void ComponentsFollowTheAppsWebConfigPastItsComments()
+        {
+            string folder = "C" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string www = Path.Combine(Path.GetTempPath(), folder, "www");
+            Directory.CreateDirectory(www);
+            try
+            {
+                File.WriteAllText(www + "/web.config", "<configuration><ApplicationDetails name=\"Test App\" vendor=\"Tests\" version=\"1.0\" /><CmsComponents>"
+                    + "<component uniqueKey=\"news\" title=\"News\" description=\"\" virtualPath=\"/news.ascx\" iconPath=\"\"><!-- shown on the home page -->"
+                    + "<property title=\"Items\" description=\"\" uniqueKey=\"items\" defaultValue=\"5\" controlType=\"text\" defaultLockedValue=\"false\" AdditionalSettings=\"\" />"
+                    + "</component></CmsComponents></configuration>");
+                Assert.Equal("Items", InternalApplication.Load(folder, www, false).Components.Single().ComponentProperties["items"].Title);
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(www), true);
+            }
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Web.Hosting;
@@ -94,6 +95,20 @@ namespace MelteTro.Tests
             Assert.True(done());
         }
 
+        private static readonly string Log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".run", "logs", "APILog.log");
+
+        /// <summary>
+        /// The log from where it ended at logged, read sharing it with the service, which goes on writing.
+        /// </summary>
+        private static string LoggedSince(long logged)
+        {
+            using (var stream = new FileStream(Log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(logged, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
+        }
+
         [Fact]
         public void ProxyPagesAndThemeOpenARequestWhoseObjectsEndWithIt()
         {
@@ -119,9 +134,11 @@ namespace MelteTro.Tests
             Assert.True(context.Response.Cookies[FrontEndSecurity.FEUserCookieName].Expires > DateTime.Now.AddMinutes(19));
 
             context = ServerApiHost.Context("/apps/api/x/page.aspx", null);
+            context.Request.PathAndQuery = "/apps/api/x/page.aspx?a=1&b=2";
             Assert.Null(_client.LoadUser(ref context, _id, _request));
-            Assert.Equal("/login.aspx?ReturnURL=/apps/api/x/page.aspx?",
-                typeof(ProxiedResponse).GetProperty("RedirectTo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(context.Response));
+            string redirect = (string)typeof(ProxiedResponse).GetProperty("RedirectTo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(context.Response);
+            Assert.StartsWith("/login.aspx?", redirect);
+            Assert.Equal("/apps/api/x/page.aspx?a=1&b=2", HttpUtility.ParseQueryString(redirect.Substring(redirect.IndexOf('?') + 1))["ReturnURL"]);
         }
 
         [Fact]
@@ -167,7 +184,8 @@ namespace MelteTro.Tests
 
             Guid key = Guid.NewGuid();
             _proxy.SetCmsData(key, new iDCMSData("*split*title=Hi", 7, "c"));
-            Until(() => { try { return _proxy.GetCmsData(key)["title"] == "Hi"; } catch (FaultException) { return false; } });
+            Until(() => _proxy.GetCmsData(key)?["title"] == "Hi");
+            Assert.Null(_proxy.GetCmsData(Guid.NewGuid()));
 
             Assert.True(_proxy.SendEmail(_client.LoadUser(2, _id, _request), "Hello", "Body", _client.LoadUser(3, _id, _request)));
             Assert.Equal(3, _proxy.ListSecurityLevels().Count);
@@ -212,19 +230,9 @@ namespace MelteTro.Tests
             admin.UpdateAPIApplications("AdminAddedApp", false);
             Assert.False(AppSystem.Current.Applications.ContainsKey("AdminAddedApp"));
 
-            // The log is read from where it ended, sharing it with the service, which goes on writing.
-            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".run", "logs", "APILog.log");
-            long logged = new FileInfo(log).Length;
-            Func<string> loggedSince = () =>
-            {
-                using (var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                {
-                    stream.Seek(logged, SeekOrigin.Begin);
-                    return new StreamReader(stream).ReadToEnd();
-                }
-            };
+            long logged = new FileInfo(Log).Length;
             Assert.ThrowsAny<FaultException>(() => factory.CreateChannel().UpdateAPIApplications(null, true));
-            Until(() => loggedSince().Contains("APIErrorHandler HandleError"));
+            Until(() => LoggedSince(logged).Contains("APIErrorHandler HandleError"));
             factory.Abort();
         }
 
@@ -234,6 +242,7 @@ namespace MelteTro.Tests
             var hosts = (System.Collections.IDictionary)typeof(HostHelper<InternalContractsService>)
                 .GetField("ServiceHostInstance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             var faulted = (ServiceHost)hosts[typeof(InternalContractsService).ToString()];
+            long logged = new FileInfo(Log).Length;
             // Mono's ServiceHost cannot be put into the Faulted state, so its Faulted event is raised as the host would.
             typeof(HostHelper<InternalContractsService>).GetMethod("Host_StateFaulted", BindingFlags.Static | BindingFlags.NonPublic)
                 .Invoke(null, new object[] { faulted, EventArgs.Empty });
@@ -241,12 +250,28 @@ namespace MelteTro.Tests
             Assert.NotSame(faulted, replacement);
             Assert.Equal(CommunicationState.Opened, replacement.State);
             Assert.Equal("alice", _client.LoadUser(2, _id, _request).Username);
+
+            // A restart on the stored host's addresses replaces it the same way.
+            HostHelper<InternalContractsService>.ActivateService(replacement.BaseAddresses.ToArray());
+            Assert.Equal(CommunicationState.Opened, ((ServiceHost)hosts[typeof(InternalContractsService).ToString()]).State);
+            Assert.Equal("alice", _client.LoadUser(2, _id, _request).Username);
+            // Each of the two replacements is opened once, and no second host is tried on its addresses.
+            Assert.Equal(2, Regex.Matches(LoggedSince(logged), "service HOSTED for").Count);
+        }
+
+        [Fact]
+        public void MexEndpointsFollowTheSchemeOfTheirBaseAddress()
+        {
+            Type hostType = typeof(HostHelper<>).Assembly.GetType("MelteTro.API.iDAPIInternal.ExtendedServiceHost`1").MakeGenericType(typeof(InternalContractsService));
+            var host = (ServiceHost)Activator.CreateInstance(hostType, new object[] { new[] { new Uri("https://localhost:8821/API/Mex") } });
+            hostType.GetMethod("AddAllMexEndPoints").Invoke(host, null);
+            Assert.Equal("https://localhost:8821/API/Mex/mex", host.Description.Endpoints.Single().Address.Uri.ToString());
         }
 
         /// <summary>
-        /// The test's base folder stands for the main site's folder: the signer keeps its keys in
-        /// the base folder followed by cfr/api/ and verifies from the request's /cfr/api/, which
-        /// maps to the same place.
+        /// The test's base folder stands for the main site's folder in a virtual directory, so the
+        /// request maps the site root's paths elsewhere (root/): the signer keeps its keys in the
+        /// base folder followed by cfr/api/ and verifies from there too.
         /// </summary>
         [Fact]
         public void SignerSignsAndVerifiesAndRefusesTamperedText()
@@ -279,7 +304,7 @@ namespace MelteTro.Tests
 
             public override string MapPath(string path)
             {
-                return _site + path.TrimStart('/');
+                return _site + "root/" + path.TrimStart('/');
             }
         }
 
