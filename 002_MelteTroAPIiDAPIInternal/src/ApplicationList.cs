@@ -103,9 +103,10 @@ namespace MelteTro.API.iDAPIInternal
 			var listDatabase = ListApplicationsDatabase();
 			var listIteam = ListApplicationsFileSystem();
 			// Database entries come first in the Concat, so First() keeps them on a key clash; a
-			// folder CRM in both lists yields the database's instance. GroupBy and the returned
-			// dictionary use the default case-sensitive comparer, unlike the two source maps.
-			var result = listDatabase.Concat( listIteam).GroupBy(d => d.Key).ToDictionary(d => d.Key, d => d.First().Value);
+			// folder CRM in both lists, in any letter case, yields the database's instance. GroupBy
+			// ignores case like the two source maps; the returned dictionary uses the default
+			// case-sensitive comparer.
+			var result = listDatabase.Concat( listIteam).GroupBy(d => d.Key, StringComparer.OrdinalIgnoreCase).ToDictionary(d => d.Key, d => d.First().Value);
 			return result;
 		}
 	}

@@ -60,15 +60,13 @@ namespace MelteTro.API.iDAPIInternal
             bool allowTemplateEdit, string additionalValues)
         {
             string logText = "Started structure CmsComponentProperty Constructor " +
-                      "title= " + title
-                      ?? "Null" +
-                      " description= " + description
-                      ?? " Null uniqueKey= " + uniqueKey
-                      ?? " Null defaultValue= " + defaultValue
-                      ?? " Null controlType= " + controlType
-                      ?? " Null allowTemplateEdit= " + allowTemplateEdit +
-                      " additionalValues= " + additionalValues ??
-                      " Null";
+                      "title= " + (title ?? "Null") +
+                      " description= " + (description ?? "Null") +
+                      " uniqueKey= " + (uniqueKey ?? "Null") +
+                      " defaultValue= " + (defaultValue ?? "Null") +
+                      " controlType= " + (controlType ?? "Null") +
+                      " allowTemplateEdit= " + allowTemplateEdit +
+                      " additionalValues= " + (additionalValues ?? "Null");
             DBSystemLog.WriteToLogFile(true, "APILog.log", logText);
             
             Title = title;

@@ -590,7 +590,7 @@ namespace MelteTro.API.iDAPIInternal
 
             dbsyslog.WriteToLogFile(true, "APILog.log",
                "Started InternalSubsite Load subsiteEntityLocationId= " + subsiteEntityLocationId.ToString() ?? "Null"
-           + "user= " + user.GivenName ?? "Null"
+           + "user= " + user?.GivenName ?? "Null"
            );
            
             if (user == null)
@@ -644,7 +644,7 @@ namespace MelteTro.API.iDAPIInternal
         public static InternalEntity Load(string url, IntranetUser user)
         {
             dbsyslog.WriteToLogFile(true, "APILog.log",
-               "Started InternalSubsite Load  user= " + user.GivenName ?? "Null url= "  + url ?? "Null"
+               "Started InternalSubsite Load  user= " + user?.GivenName ?? "Null url= "  + url ?? "Null"
             );
 
             if (user == null)
@@ -700,7 +700,7 @@ namespace MelteTro.API.iDAPIInternal
         internal static InternalEntity LoadDefault(IntranetUser user)
         {
             dbsyslog.WriteToLogFile(true, "APILog.log",
-               "Started InternalSubsite LoadDefault user= " + user.GivenName ?? "Null"
+               "Started InternalSubsite LoadDefault user= " + user?.GivenName ?? "Null"
            );
             
 
@@ -766,7 +766,7 @@ namespace MelteTro.API.iDAPIInternal
         {
 
             dbsyslog.WriteToLogFile(true, "APILog.log",
-               "Started InternalSubsite FindSubsiteInUrl user= " + user.GivenName ?? "Null path= " + path ?? "Null"
+               "Started InternalSubsite FindSubsiteInUrl user= " + user?.GivenName ?? "Null path= " + path ?? "Null"
            
            );
 

@@ -110,7 +110,7 @@ namespace MelteTro.API.iDAPIInternal
         public InternalFile(IntranetEntity entity, File file, int requestedByActorId)
         {
 
-            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalFile Constructor entity=" + (entity.ID.ToString() ?? "Null") + " file=" + (file.FileName ?? "Null") + " requestedByActorId=" + requestedByActorId.ToString() ?? "Null");
+            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalFile Constructor entity=" + (entity?.ID.ToString() ?? "Null") + " file=" + (file?.FileName ?? "Null") + " requestedByActorId=" + requestedByActorId.ToString() ?? "Null");
             if (file == null)
             {
                 throw new ArgumentNullException("file");

@@ -74,7 +74,7 @@ namespace MelteTro.API.iDAPIInternal
 
         public override void Store(string key, byte[] value)
         {
-            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalPersistedData Store(string,byte[]) lookupKey=" + (key ?? "Null") + " data=" + value.ToString() ?? "Null");
+            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalPersistedData Store(string,byte[]) lookupKey=" + (key ?? "Null") + " data=" + value?.ToString() ?? "Null");
 
             if (value == null)
             {

@@ -74,7 +74,7 @@ namespace MelteTro.API.iDAPIInternal
         }
         internal InternalUser(Profile frontEndUser)
         {
-            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUser Constructor frontEndUser=" + frontEndUser.ActorID.ToString() ?? "Null");
+            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUser Constructor frontEndUser=" + frontEndUser?.ActorID.ToString() ?? "Null");
 
             if (frontEndUser == null)
             {
@@ -115,7 +115,7 @@ namespace MelteTro.API.iDAPIInternal
 
         public static InternalUser Load(string username, string passwordHash)
         {
-            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUser Load username=" + (username.ToString() ?? "Null"));
+            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUser Load username=" + (username ?? "Null"));
 
             int userIdByCredentials = GetUserIdByCredentials(username, passwordHash);
             if (userIdByCredentials == int.MinValue)
@@ -140,7 +140,7 @@ namespace MelteTro.API.iDAPIInternal
         }
         public static InternalUser Load(HttpContext context)
         {
-            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUser Load context=" + context.Application.ToString() ?? "Null");
+            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUser Load context=" + context?.Application.ToString() ?? "Null");
 
             if (context == null)
             {
@@ -173,7 +173,7 @@ namespace MelteTro.API.iDAPIInternal
         }
         public static int GetUserIdByCredentials(string username, string passwordHash)
         {
-            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUser GetUserIdByCredentials username=" + (username.ToString() ?? "Null"));
+            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUser GetUserIdByCredentials username=" + (username ?? "Null"));
 
             if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(passwordHash))
             {

@@ -36,7 +36,7 @@ namespace MelteTro.API.iDAPIInternal
         }
         public InternalUserGroup(DataRow data)
         {
-            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUserGroup Constructor dataID= " + (data["ID"] ?? "null") + " DataName=" + (data["Name"] ?? "Null"));
+            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUserGroup Constructor dataID= " + (data?["ID"] ?? "null") + " DataName=" + (data?["Name"] ?? "Null"));
             if (data == null)
             {
                 throw new ArgumentNullException("data");
@@ -49,7 +49,7 @@ namespace MelteTro.API.iDAPIInternal
         }
         public InternalUserGroup(FrontEndUserGroup group)
         {
-            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUserGroup Constructor group.UserGroupID= " + (group.UserGroupID.ToString() ?? "null") + " group.Name=" + (group.Name ?? "Null"));
+            DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUserGroup Constructor group.UserGroupID= " + (group?.UserGroupID.ToString() ?? "null") + " group.Name=" + (group?.Name ?? "Null"));
             if (group == null)
             {
                 throw new ArgumentNullException("group");

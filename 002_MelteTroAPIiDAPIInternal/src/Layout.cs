@@ -73,7 +73,7 @@ namespace MelteTro.API.iDAPIInternal
 			// comes back lower-cased; otherwise its original case is kept.
 			if ((site != null) && fullUrl.ToLower().IndexOf("/" + site.URLPart.ToLower()) >= 0)
 			{
-				Regex _regexURLPart = new Regex("/" + site.URLPart.ToLower());
+				Regex _regexURLPart = new Regex("/" + Regex.Escape(site.URLPart.ToLower()));
 				fullUrl = _regexURLPart.Replace(fullUrl.ToLower(), string.Empty, 1);
 			}
 			return "/apps/API/" + fullUrl.TrimStart('/');

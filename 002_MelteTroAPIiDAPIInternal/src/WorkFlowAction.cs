@@ -57,7 +57,7 @@ namespace MelteTro.API.iDAPIInternal
         /// <returns></returns>
         public bool Equals(WorkFlowAction other)
         {
-            return other.UniqueKey.Equals(UniqueKey);
+            return other != null && string.Equals(other.UniqueKey, UniqueKey);
         }
     }
 }
