@@ -3,7 +3,7 @@
  * case-insensitively with the invariant culture. Contexts are added or removed by name. A WCF
  * service operation attaches the caller's callback channel through RegisterApplicationContext.
  * TryCheckApplicationExists handles names not yet registered: it checks the disk, polls for the
- * registry to fill, and as a last resort adds the entry itself, leaving the other apps' entries.
+ * registry to fill, and then adds the entry itself, leaving the other apps' entries.
  */
 using System;
 using System.Collections.Concurrent;
@@ -108,6 +108,13 @@ namespace MelteTro.API.iDAPIInternal
 				// reload apps
 				DBSystemLog.WriteToLogFile(true, "APILog.log", "TryCheckApplicationExists Could not find " + appName + " - Reloading Applications");
 				this.WaitUntilApplicationsPopulate(appName);
+				if (Current.Applications.ContainsKey(appName) == false) // timeout occurred most likely, add it
+				{
+					// Only this app's entry is added, so the other apps keep their contexts and
+					// callbacks, and the second poll finds it at once.
+					this.AddApplicationContext(appName);
+					this.WaitUntilApplicationsPopulate(appName);
+				}
 
 				if (Current.Applications.ContainsKey(appName) == false)
 				{

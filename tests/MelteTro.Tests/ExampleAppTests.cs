@@ -64,7 +64,7 @@ namespace MelteTro.Tests
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
                 Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-                Assert.Equal("/login.aspx?ReturnURL=/apps/api/ExampleApp/Users.aspx?job=current", response.Headers["Location"]);
+                Assert.Equal("/login.aspx?ReturnURL=%2fapps%2fapi%2fExampleApp%2fUsers.aspx%3fjob%3dcurrent", response.Headers["Location"]);
                 Assert.DoesNotContain(" at MelteTro.API.", reader.ReadToEnd());
             }
         }
