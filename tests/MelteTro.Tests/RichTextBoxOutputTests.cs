@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -18,21 +17,6 @@ namespace MelteTro.Tests
             return new RichTextBox { ID = "Editor1", Text = html };
         }
 
-        /// <summary>Runs the script in node and gives what it printed.</summary>
-        static string Node(string script)
-        {
-            string file = Path.GetTempFileName() + ".js";
-            File.WriteAllText(file, script);
-            try
-            {
-                var node = Process.Start(new ProcessStartInfo("node", file) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-                string output = node.StandardOutput.ReadToEnd() + node.StandardError.ReadToEnd();
-                node.WaitForExit();
-                return output.Replace("\r", "");
-            }
-            finally { File.Delete(file); }
-        }
-
         static string Script(string method)
         {
             return (string)typeof(RichTextBoxScript).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -41,7 +25,7 @@ namespace MelteTro.Tests
         [Fact]
         public void ScriptsRenameEveryHandlerStopOnlyOnSeparatorsKeepThePortAndEscapeTheErrorText()
         {
-            string output = Node("var navigator = {appVersion: '5.0'}, counter = {innerHTML: '3'}, document = {getElementById: function () { return counter; }};\n" +
+            string output = Web.Node("var navigator = {appVersion: '5.0'}, counter = {innerHTML: '3'}, document = {getElementById: function () { return counter; }};\n" +
                 Script("GetScriptStripping") + Script("GetScript_WordsSetting") + Script("GetScript_WordCounter") +
                 RichTextBoxScript.ChangeUrl(false) + RichTextBoxScript.Format("Can't format in HTML view") + @"
                 function RTB_HtmlMode_Editor1() { return false; }
@@ -52,7 +36,7 @@ namespace MelteTro.Tests
                 console.log(RTB_stripScript('<img src=""a.gif"" onclick=""f()"" onload=""g()"">'));
                 [115, 32].forEach(function (key) { RTB_GetWordsCount(editor, {which: key, preventDefault: function () { console.log('blocked ' + key); }}); });
                 console.log(RTB_ChangeUrl('/uploadimg/a.gif'));
-                RTB_Format(null, true, 'bold');");
+                RTB_Format(null, true, 'bold');", out _);
             Assert.Equal("<img src=\"a.gif\" onclickX=\"f()\" onloadX=\"g()\">\nblocked 32\nhttp://intranet:8081/uploadimg/a.gif\nCan't format in HTML view\n", output);
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -105,19 +104,11 @@ namespace MelteTro.Tests
         {
             var blocks = Regex.Matches(html, "<script[^>]*>(.*?)</script>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
             Assert.True(blocks.Count > 50, "script blocks: " + blocks.Count);
-            string file = Path.GetTempFileName() + ".js";
-            try
+            foreach (Match block in blocks)
             {
-                foreach (Match block in blocks)
-                {
-                    File.WriteAllText(file, block.Groups[1].Value);
-                    var node = Process.Start(new ProcessStartInfo("node", "--check " + file) { UseShellExecute = false, RedirectStandardError = true });
-                    string error = node.StandardError.ReadToEnd();
-                    node.WaitForExit();
-                    Assert.True(node.ExitCode == 0, error + block.Groups[1].Value);
-                }
+                string error = Web.Node(block.Groups[1].Value, out int exitCode, "--check ");
+                Assert.True(exitCode == 0, error + block.Groups[1].Value);
             }
-            finally { File.Delete(file); }
         }
 
         static void AssertRichEditor(string html)

@@ -1,12 +1,13 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 
 namespace MelteTro.Tests
 {
     /// <summary>
-    /// What the tests over HTTP share: the response of a request whatever its status, and files of
-    /// this repository, found from the test's base folder.
+    /// What the tests over HTTP share: the response of a request whatever its status, files of
+    /// this repository, found from the test's base folder, and scripts run in node.
     /// </summary>
     static class Web
     {
@@ -30,6 +31,22 @@ namespace MelteTro.Tests
                 dir = dir.Parent;
             }
             return Path.Combine(dir.FullName, path);
+        }
+
+        /// <summary>Runs the script in node, after the given options, and gives what it printed.</summary>
+        public static string Node(string script, out int exitCode, string options = "")
+        {
+            string file = Path.GetTempFileName() + ".js";
+            File.WriteAllText(file, script);
+            try
+            {
+                var node = Process.Start(new ProcessStartInfo("node", options + file) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+                string output = node.StandardOutput.ReadToEnd() + node.StandardError.ReadToEnd();
+                node.WaitForExit();
+                exitCode = node.ExitCode;
+                return output.Replace("\r", "");
+            }
+            finally { File.Delete(file); }
         }
     }
 }
