@@ -22,11 +22,11 @@ namespace MelteTro.API {
         /// One lock object per resolved path, created on first use and kept for the life of the
         /// process; the empty path gets its own entry too.
         /// </summary>
-        private static Dictionary<string, object> _wirteLocks = new Dictionary<string, object>();
+        private static Dictionary<string, object> _writeLocks = new Dictionary<string, object>();
         /// <summary>
         /// Keyed by resolved path, holding the last UTC time that path was seen without a file.
         /// </summary>
-        private static Dictionary<string, DateTime> _wirteCheck = new Dictionary<string, DateTime>();
+        private static Dictionary<string, DateTime> _writeCheck = new Dictionary<string, DateTime>();
         /// <summary>
         /// Indent width in spaces, shared by all files and threads.
         /// </summary>
@@ -126,15 +126,15 @@ namespace MelteTro.API {
             }
 
             DateTime lastCheck = DateTime.MinValue;
-            lock (_wirteCheck)
+            lock (_writeCheck)
             {
-                if (!_wirteCheck.ContainsKey(filename))
+                if (!_writeCheck.ContainsKey(filename))
                 {
-                    _wirteCheck.Add(filename, DateTime.MinValue);
+                    _writeCheck.Add(filename, DateTime.MinValue);
                 }
                 else
                 {
-                    lastCheck = _wirteCheck[filename];
+                    lastCheck = _writeCheck[filename];
                 }
             }
 
@@ -150,24 +150,24 @@ namespace MelteTro.API {
             }
             
             //logging to the log file should only be done by one thread at a time
-            object _writeLock = null;
-            lock (_wirteLocks)
+            object writeLock = null;
+            lock (_writeLocks)
             {
-                if (_wirteLocks.ContainsKey(filename))
+                if (_writeLocks.ContainsKey(filename))
                 {
-                    _writeLock = _wirteLocks[filename];
+                    writeLock = _writeLocks[filename];
                 }
                 else
                 {
-                    _writeLock = new object();
-                    _wirteLocks.Add(filename, _writeLock);
+                    writeLock = new object();
+                    _writeLocks.Add(filename, writeLock);
                 }
             }
             
             StreamWriter SW = null;
             // Waits up to 30 seconds for the per-path lock; on timeout the line is dropped
             // silently and the indent is left unchanged.
-            if (!Monitor.TryEnter(_writeLock, 30000)) return;
+            if (!Monitor.TryEnter(writeLock, 30000)) return;
             try
             {
                 // Negative changes apply before writing, clamped at zero, and positive ones apply
@@ -218,7 +218,7 @@ namespace MelteTro.API {
                 else if (!filename.Equals(string.Empty))
                 {
                     // Stamps the time the resolved path was found without a file.
-                    lock (_wirteCheck) { _wirteCheck[filename] = DateTime.UtcNow; }
+                    lock (_writeCheck) { _writeCheck[filename] = DateTime.UtcNow; }
                 }
             }
             catch (Exception) { }
@@ -233,7 +233,7 @@ namespace MelteTro.API {
                     Interlocked.Add(ref _indent, indentChange);
                 }
                 // Reached only after TryEnter succeeded, so the lock is always held here.
-                Monitor.Exit(_writeLock);
+                Monitor.Exit(writeLock);
             }
         }
 
