@@ -187,7 +187,7 @@ namespace MelteTro.API {
                 {
                     SW = new StreamWriter(filename, true);
                     
-                    int processThreadId = System.Diagnostics.Process.GetCurrentProcess().Id;
+                    int processId = System.Diagnostics.Process.GetCurrentProcess().Id;
                     int appDomainThreadId = System.AppDomain.GetCurrentThreadId();
                     string friendlyName = System.AppDomain.CurrentDomain.FriendlyName;
                     string threadName = System.Threading.Thread.CurrentThread.Name;
@@ -199,7 +199,7 @@ namespace MelteTro.API {
                     SW.WriteLine(
                         DateTime.UtcNow.ToString("dd/MM/yyyy HH:mm:ss") + "." + DateTime.Now.Millisecond.ToString() + ": (" +
                         _logID.ToString().PadLeft(4) + "," +
-                        processThreadId.ToString().PadLeft(6) + "," +
+                        processId.ToString().PadLeft(6) + "," +
                         appDomainThreadId.ToString().PadLeft(6) + ", " +
                         friendlyName + ", " +
                         threadName + ") - " +
