@@ -37,7 +37,7 @@ namespace MelteTro.API {
         private string _mode;
                 
         /// <summary>
-        /// Must exist in the markup, because SetVisiblity dereferences both when the mode is Edit
+        /// Must exist in the markup, because SetVisibility dereferences both when the mode is Edit
         /// or Display.
         /// </summary>
         protected PlaceHolder EditMode;
@@ -100,7 +100,7 @@ namespace MelteTro.API {
         {
             Logger.LogToAPILogFile("Started iDCMSComponent OnInit", false, 0);
             // Runs first, so visibility is set even when the request is ended below.
-            SetVisiblity();
+            SetVisibility();
             
             //do the key security check before anything happens         
             bool keyIsIncorrect = false;
@@ -225,8 +225,8 @@ namespace MelteTro.API {
             
             // GetFields without flags returns only public fields, so private or protected
             // component fields are never bound.
-            FieldInfo[] fieldIfos = this.GetType().GetFields();
-            foreach (FieldInfo fieldInfo in fieldIfos)
+            FieldInfo[] fieldInfos = this.GetType().GetFields();
+            foreach (FieldInfo fieldInfo in fieldInfos)
             {
                 // The type must match exactly, so fields typed as a subclass are skipped, and null
                 // fields stay unbound. Each field's name becomes its storage key.
@@ -241,7 +241,7 @@ namespace MelteTro.API {
             }
         }
 
-        private void SetVisiblity()
+        private void SetVisibility()
         {
             Logger.LogToAPILogFile("Started iDCMSComponent SetVisiblity", false, 0);
 
