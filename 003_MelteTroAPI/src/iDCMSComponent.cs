@@ -103,23 +103,23 @@ namespace MelteTro.API {
             SetVisibility();
             
             //do the key security check before anything happens         
-            bool keyIsIncorrect = false;
+            bool keyIsValid = false;
             if (Request.QueryString["k"] == null)
             {
-                keyIsIncorrect = false;
+                keyIsValid = false;
             }
             // The flag ends true only when k parses as a Guid. A missing k makes the Guid
             // constructor throw, so that case also lands in the catch.
             try
             {
                 _Key = new Guid(Request.QueryString["k"]);
-                keyIsIncorrect = true;
+                keyIsValid = true;
             }
             catch
             {
-                keyIsIncorrect = false;
+                keyIsValid = false;
             }
-            if (!keyIsIncorrect)
+            if (!keyIsValid)
             {
                 Response.Write("<div style='background-color:#f9f9e9;border:solid 1px #e60000;padding:15px;font-family:Tahoma,Arial;font-size:12px;color:#e60000;line-height:18px;'>We're sorry, but you're not able to access this URL directly. You can fix this issue by accessing an existing CMS Page or creating a new one and then dragging this component onto it.</div>");
                 // Response.End aborts the request thread, so nothing after this runs.
