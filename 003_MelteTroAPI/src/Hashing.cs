@@ -24,8 +24,7 @@ namespace MelteTro.API
             }
             Logger.LogToAPILogFile("Started Hashing CalculateSHA1");
 
-            Encoding enc = Encoding.UTF8;
-            byte[] buffer = enc.GetBytes(text);
+            byte[] buffer = Encoding.UTF8.GetBytes(text);
             string str;
             using (var cryptoTransformSha1 = new SHA1CryptoServiceProvider())
             {

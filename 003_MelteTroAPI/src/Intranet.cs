@@ -799,9 +799,7 @@ namespace MelteTro.API
             {
                 string url = BrowserURL;
 
-                string folderpath = url.Substring(0, url.LastIndexOf('/') + 1);
-
-                return folderpath;
+                return url.Substring(0, url.LastIndexOf('/') + 1);
             }
         }
 

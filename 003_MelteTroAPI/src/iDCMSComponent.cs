@@ -67,9 +67,8 @@ namespace MelteTro.API {
         {
             Logger.LogToAPILogFile("Started iDCMSComponent OnLoad", false, 0);
             base.OnLoad(e);                  
-            string qMode = _mode;            
             // Any other mode, including a missing one, runs neither handler.
-            switch (qMode)
+            switch (_mode)
             {
                 case "Edit":                   
                     OnLoadOfEditMode();
@@ -126,8 +125,7 @@ namespace MelteTro.API {
                 Response.End();
             }
             
-            bool doRender = false;
-            doRender = VerifyPost(_Key);
+            bool doRender = VerifyPost(_Key);
 
             if (doRender)
             {
