@@ -125,7 +125,7 @@ namespace MelteTro.API
                     APITransport.Binding(new NetNamedPipeBinding()
                     {
                         TransferMode = TransferMode.StreamedResponse,
-                        MaxReceivedMessageSize = 2147483647, // Largest Message length - approximately 2GB
+                        MaxReceivedMessageSize = Int32.MaxValue, // Largest Message length - approximately 2GB
                         ReaderQuotas =
                             {
                                 MaxDepth = Int32.MaxValue,
