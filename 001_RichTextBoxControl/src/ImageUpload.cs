@@ -131,7 +131,7 @@ namespace RichTextBoxControl
             this.Controls.Add(_close);
 
             // set text on Cancel/close/Upload  buttons
-            SetButonsProperties();
+            SetButtonsProperties();
             AddEventHandler();
 
             // Control class method
@@ -140,7 +140,7 @@ namespace RichTextBoxControl
         /// <summary>
         /// Set buttons text
         /// </summary>
-        private void SetButonsProperties()
+        private void SetButtonsProperties()
         {
             try
             {

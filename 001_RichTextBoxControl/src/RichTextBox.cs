@@ -94,7 +94,7 @@ namespace RichTextBoxControl {
         private bool _debug = false;
         private RichTextBoxControl.Common.IToolbar toolbar;
         private AssemblyResourceManager _resources;
-        private RTBUrlReplacer _urlReplaacer;
+        private RTBUrlReplacer _urlReplacer;
 
         /// <devdoc>
         /// Keys for the events stored in the Events list.
@@ -187,7 +187,7 @@ namespace RichTextBoxControl {
 				return "";
 			}
 
-			CheckFileAcesss(fullFileName);
+			CheckFileAccess(fullFileName);
 			string fullFileText = GetFullFileText(fullFileName);
 
 			Regex r = new Regex(@"\w", RegexOptions.Singleline);
@@ -225,7 +225,7 @@ namespace RichTextBoxControl {
 		/// Checks to see the file is writable by the ASPNET user. Throws a description exception if the file is read-only for any reason.
 		/// </summary>
 		/// <param name="fullFileName">Full path to the file to inspect</param>
-		private void CheckFileAcesss(string fullFileName) {
+		private void CheckFileAccess(string fullFileName) {
 			string error = string.Format("Before this page can save file entries to the hard drive, you need to give ASP.NET write " + 
 						"permission to the file {0}. ", fullFileName);
 			FileStream stream = null;
@@ -316,7 +316,7 @@ namespace RichTextBoxControl {
 		/// <param name="fileName">Relative path to the file to be saved into.</param>
 		private void SaveFile(string fileName) {
 			string fullFileName = MapPathSecure(fileName);
-			CheckFileAcesss(fullFileName);
+			CheckFileAccess(fullFileName);
 			string fullFileText = GetFullFileText(fullFileName);
 
 			Regex r = new Regex(_contentHeader + ".*" + _contentFooter , RegexOptions.Singleline);
@@ -2477,10 +2477,10 @@ namespace RichTextBoxControl {
     #region-
         private RTBUrlReplacer UrlReplacer {
 	  	  get { 
-		    if (_urlReplaacer != null) {
-		      return _urlReplaacer;
+		    if (_urlReplacer != null) {
+		      return _urlReplacer;
 		    } else {
-			  return _urlReplaacer = new RTBUrlReplacer(System.Web.HttpContext.Current);
+			  return _urlReplacer = new RTBUrlReplacer(System.Web.HttpContext.Current);
 		    }
 		  }
         }
@@ -2691,14 +2691,14 @@ namespace RichTextBoxControl {
 		[Browsable(false)]
 		public bool IsIE {
 			get {
-				bool isiE = true;
+				bool isIE = true;
 				if (HttpContext.Current != null) {
 					HttpBrowserCapabilities browser = System.Web.HttpContext.Current.Request.Browser;
 					if (browser.Browser !=  "IE") {
-						isiE = false;
+						isIE = false;
 					}
 				}
-				return isiE;
+				return isIE;
 			}
 		}
 
@@ -3027,8 +3027,8 @@ namespace RichTextBoxControl {
 
             ToolbarElement toolbarElement = this.toolbar["pastemsword"];
             if (toolbarElement != null && toolbarElement.Enabled) {
-                LiteralControl iFrmeControl = new LiteralControl("<IFRAME width='1' height='1' src='/richtextbox_ssl.gif' style='display:block;position:absolute;left:-1000px;top:-1000px;width:1px;height:1px' id='" + this.ClientID + "_PasteBucket'></IFRAME>");
-                iFrmeControl.RenderControl(writer);
+                LiteralControl iframeControl = new LiteralControl("<IFRAME width='1' height='1' src='/richtextbox_ssl.gif' style='display:block;position:absolute;left:-1000px;top:-1000px;width:1px;height:1px' id='" + this.ClientID + "_PasteBucket'></IFRAME>");
+                iframeControl.RenderControl(writer);
             }
         }
 

@@ -668,7 +668,7 @@ namespace RichTextBoxControl.Common
 		/// Emits RTB_Setup_&lt;id&gt;(editor, hidden), which loads the hidden field's markup as the
 		/// whole editor document and sets up styling, editability and the caret.
 		/// </summary>
-		internal static string GetScript_SetupFunction(string clientID, string wysisygCss,bool enabled,bool focus){
+		internal static string GetScript_SetupFunction(string clientID, string wysiwygCss,bool enabled,bool focus){
 			
 			StringBuilder buff = new StringBuilder();
 			buff.Append(@"function RTB_Setup_RTBID(editor,hidden)
@@ -690,7 +690,7 @@ namespace RichTextBoxControl.Common
 							d.close();");
 			// With no stylesheet path, the body falls back to Courier New at 10pt; the stylesheet
 			// block below still runs with an empty path.
-			if (wysisygCss.Length < 1 ) {
+			if (wysiwygCss.Length < 1 ) {
 				buff.Append(@"editor.document.body.style.fontFamily = 'Courier New, Courier New';
 								editor.document.body.style.fontSize = '10pt';");
 			}
@@ -700,7 +700,7 @@ namespace RichTextBoxControl.Common
 			// sits in try, so a hidden ancestor cannot break setup, and the host page selection is
 			// then collapsed to its start.
 			buff.Append(@"if (document.all) {
-							editor.document.createStyleSheet('" + wysisygCss + @"');
+							editor.document.createStyleSheet('" + wysiwygCss + @"');
 								//editor.document.body.contentEditable = 'True';
 							} else {
 								var head = editor.document.getElementsByTagName('head')[0];	
@@ -708,7 +708,7 @@ namespace RichTextBoxControl.Common
 								ss.setAttribute('type','text/css');
 								head.appendChild(ss);
 								if (editor.document.styleSheets[0]!=null)
-									editor.document.styleSheets[0].insertRule('@import url(\'" + wysisygCss + @"\');',0);
+									editor.document.styleSheets[0].insertRule('@import url(\'" + wysiwygCss + @"\');',0);
 								editor.document.execCommand('useCss',false,true);
 							}
 							var range;
@@ -1543,8 +1543,8 @@ namespace RichTextBoxControl.Common
 			// A stored CustomCulture must be a CultureInfo or the cast throws; its Name (for
 			// example "en-US") is used, and without it the thread's current culture is used.
 			object o = viewState["CustomCulture"];
-			string crlCultureTeamplate = (o == null) ? System.Threading.Thread.CurrentThread.CurrentCulture.Name : ((CultureInfo) o).Name;
-			strInit=strInit.Replace("##SpellCheckerCulture##",crlCultureTeamplate);
+			string cultureName = (o == null) ? System.Threading.Thread.CurrentThread.CurrentCulture.Name : ((CultureInfo) o).Name;
+			strInit=strInit.Replace("##SpellCheckerCulture##",cultureName);
 
 
 			string SpellCheckerDictionaryPath = "";
