@@ -586,7 +586,7 @@ namespace RichTextBoxControl.Common
 					if (RTB_object && RTB_object.tagName!='EMBED') return;
 					var url=document.getElementById('RTB_txtFlashLocation').value;
 					var classID='"+FlashFile.TYPE+ @"';
-					var palugBase='"+FlashFile.pluginspage+ @"';
+					var pluginBase='"+FlashFile.pluginspage+ @"';
 					var string='';
 					if(url.length>0) {
 						var width = parseFloat(document.getElementById('RTB_FlashWidth').value);
@@ -601,7 +601,7 @@ namespace RichTextBoxControl.Common
 						string += ' width='+width+' height='+height+'>';
 						
 						try{RTB_rngObjMaster.pasteHTML(string);} catch(e) {
-							RTB_SetStandartAttributes(RTB_object,url,palugBase,width,height,classID);
+							RTB_SetStandartAttributes(RTB_object,url,pluginBase,width,height,classID);
 						}
 					}
 				}
@@ -659,7 +659,7 @@ namespace RichTextBoxControl.Common
 					if (RTB_object && RTB_object.tagName!='EMBED') return;
 					var url=document.getElementById('RTB_txtMediaLocation').value;
 					var classID='"+WMFile.TYPE+ @"';
-					var palugBase='"+WMFile.pluginspage+ @"';
+					var pluginBase='"+WMFile.pluginspage+ @"';
 					var string='';
 					if(url.length>0) {
 						var width = parseFloat(document.getElementById('RTB_MediaWidth').value);
@@ -670,10 +670,10 @@ namespace RichTextBoxControl.Common
 						if(isNaN(height)) {
 							height = 10;			
 						}
-						string += '<embed src=\''+url+'\' type=\""'+classID+'\"" pluginspage=\''+palugBase+'\' bgcolor=#000000 align=baseline';
+						string += '<embed src=\''+url+'\' type=\""'+classID+'\"" pluginspage=\''+pluginBase+'\' bgcolor=#000000 align=baseline';
 							string += ' width='+width+' height='+height+'>';
 						try{RTB_rngObjMaster.pasteHTML(string);} catch(e) {
-							RTB_SetStandartAttributes(RTB_object,url,palugBase,width,height,classID);
+							RTB_SetStandartAttributes(RTB_object,url,pluginBase,width,height,classID);
 						}
 					}
 				}
@@ -2807,7 +2807,7 @@ namespace RichTextBoxControl.Common
 			btn.ClientOnClickFunction = "RTB_SplitCell";
 			btn.Title = _resources.GetString("Toolbar_SplitCell");
 			// With colSpan > 1, the live cell shrinks by one and a cell is inserted after it.
-			// Otherwise, summColSpan is the caret cell's end column. Example: spans [1,1,1] at
+			// Otherwise, sumColSpan is the caret cell's end column. Example: spans [1,1,1] at
 			// index 1 give 2. In each other row, the cell whose range reaches that column gets one
 			// more span. Example: row [2,1] has its first cell cover columns 1–2, so it becomes 3.
 			btn.ScriptBlock =
@@ -2835,10 +2835,10 @@ namespace RichTextBoxControl.Common
 				parentRow.insertCell(cellIndex + 1);
 			}
 			else {
-				var summColSpan=0;
+				var sumColSpan=0;
 				for (var i=0; i<parentRow.cells.length&&i<=cellIndex; i++) {
 					var cell=parentRow.cells(i);
-					summColSpan += cell.colSpan;
+					sumColSpan += cell.colSpan;
 				}
 
 				parentRow=newTable.rows(rowIndex);
@@ -2857,7 +2857,7 @@ namespace RichTextBoxControl.Common
 						for (j=0; j<currentRow.cells.length; j++) {
 							var cell=currentRow.cells(j);
 							sCollNew += cell.colSpan;
-							if ((summColSpan<=sCollNew)&&(summColSpan>sColl)) {
+							if ((sumColSpan<=sCollNew)&&(sumColSpan>sColl)) {
 								currentCell=cell;
 								break;
 							}
@@ -2930,9 +2930,9 @@ namespace RichTextBoxControl.Common
 					var id = editor.name.replace(/_x5$/g,'_PasteBucket');
 					var pasteBucket = document.getElementById(id);
 					var rngEditor=editor.document.selection.createRange();
-					var isCon = (typeof(pasteBucket.contentWindow)!='undefined');
+					var hasContentWindow = (typeof(pasteBucket.contentWindow)!='undefined');
 					var range;
-					if (isCon) {
+					if (hasContentWindow) {
 						pasteBucket.contentWindow.document.designMode = 'On';
 						pasteBucket.contentWindow.document.open();
 						pasteBucket.contentWindow.document.write('');
@@ -2948,7 +2948,7 @@ namespace RichTextBoxControl.Common
 					range.moveStart('textedit', range.text.length);
 					range.collapse();
 					range.select();
-					if (isCon) {
+					if (hasContentWindow) {
 						pasteBucket.contentWindow.document.execCommand('Paste', '', null);
 						RTB_RemoveMSWordMarkup(pasteBucket.contentWindow.document);
 						rngEditor.pasteHTML(pasteBucket.contentWindow.document.body.innerHTML);

@@ -3351,9 +3351,9 @@ namespace RichTextBoxControl.Common
 			x.Title				= _resources.GetString("Toolbar_SplitCell");
 			// A cell spanning several columns gives up one to a new empty cell after it: span 3
 			// becomes 2 plus 1. A single-column cell gets a new cell after it, and every other row
-			// widens the cell covering the same column position, found from summColSpan, the
+			// widens the cell covering the same column position, found from sumColSpan, the
 			// column count up to and including the split cell. Example: rows with spans 1,1 and 2;
-			// splitting the second cell gives summColSpan 2, and the other row's cell grows to
+			// splitting the second cell gives sumColSpan 2, and the other row's cell grows to
 			// span 3.
 			x.ScriptBlock		=
 				@"
@@ -3395,10 +3395,10 @@ namespace RichTextBoxControl.Common
 							parentRow.removeChild(container);
 						}
 						else {
-							var summColSpan=0;
+							var sumColSpan=0;
 							for (var i=0; i<parentRow.cells.length&&i<=cellIndex; i++) {
 								var cell=parentRow.cells[i];
-								summColSpan += cell.colSpan;
+								sumColSpan += cell.colSpan;
 							}
 							var rows = parentTable.getElementsByTagName('tr');
 							var rowIndex;
@@ -3426,7 +3426,7 @@ namespace RichTextBoxControl.Common
 									for (j=0; j<currentRow.cells.length; j++) {
 										var cell=currentRow.cells[j];
 										sCollNew += cell.colSpan;
-										if ((summColSpan<=sCollNew)&&(summColSpan>sColl)) {
+										if ((sumColSpan<=sCollNew)&&(sumColSpan>sColl)) {
 											currentCell=cell;
 											break;
 										}										

@@ -389,10 +389,10 @@ namespace RichTextBoxControl.Common
 			// clearAttributes runs first, so no attribute from the earlier object survives. The
 			// source goes through RTB_ChangeUrl, and the size is set both as attributes and as
 			// inline style.
-			buff.Append(@"function RTB_SetStandartAttributes(RTB_object,location,palugBase,width,height,classID) {
+			buff.Append(@"function RTB_SetStandartAttributes(RTB_object,location,pluginBase,width,height,classID) {
 							RTB_object.clearAttributes();
 							RTB_object.setAttribute('src',RTB_ChangeUrl(location));
-							RTB_object.setAttribute('pluginspage',palugBase);
+							RTB_object.setAttribute('pluginspage',pluginBase);
 							RTB_object.setAttribute('width',width);
 							RTB_object.setAttribute('height',height);
 							RTB_object.setAttribute('type',classID);
@@ -539,12 +539,12 @@ namespace RichTextBoxControl.Common
 							{
 								toolbar = document.getElementById(toolbarID);
 								rtbName = editor.name.replace(/_x5$/g,'');
-								RTB_ifarme = document.getElementById(editor.name);
-								isWordLimitEnable = RTB_ifarme.getAttribute('isEnableWordsCounter');
+								RTB_iframe = document.getElementById(editor.name);
+								isWordLimitEnable = RTB_iframe.getAttribute('isEnableWordsCounter');
 								htmlEditor = document.getElementById(rtbName+'HtmlBox');
 								var html='';
-								var h=RTB_ifarme.offsetHeight;
-								var w=RTB_ifarme.offsetWidth;
+								var h=RTB_iframe.offsetHeight;
+								var w=RTB_iframe.offsetWidth;
 								if (newSetting)
 								{
 									if (toolbar != null && autohide)
@@ -561,7 +561,7 @@ namespace RichTextBoxControl.Common
 									if (isWordLimitEnable=='true')
 										document.getElementById(rtbName+'_wordsLimitRow').style.visibility='hidden';	
 									html=editor.document.body.innerHTML;
-									RTB_ifarme.style.display='none';
+									RTB_iframe.style.display='none';
 									htmlEditor.value=html;
 									htmlEditor.style.display='block';
 								}
@@ -569,7 +569,7 @@ namespace RichTextBoxControl.Common
 								{
 									RTB_fromHTMLView(rtbName);
 									htmlEditor.style.display='none';
-									RTB_ifarme.style.display='block';
+									RTB_iframe.style.display='block';
 									editor.document.designMode='On';
 									if (document.all){
 										var el = editor.document.createElement('p'); //Simply clear Undo buffer
@@ -617,15 +617,15 @@ namespace RichTextBoxControl.Common
 			string CASContent = @"
 
 				function RTB_RemoveMSWordMarkup(editdoc) {
-					var allE = (document.all)?editdoc.all:editdoc.getElementsByTagName('*');
+					var allElements = (document.all)?editdoc.all:editdoc.getElementsByTagName('*');
 					//Remove className and style attributes
-					for (var i = 0; i < allE.length; i++) {
-						element = allE[i];
+					for (var i = 0; i < allElements.length; i++) {
+						element = allElements[i];
 						className=element.className;
 						style=element.style;
 
-						var rgexp=new RegExp('mso','gi');
-						if (rgexp.exec(className)) {
+						var msoRegExp=new RegExp('mso','gi');
+						if (msoRegExp.exec(className)) {
 							element.removeAttribute((document.all)?'className':'class','',0);
 						}
 
