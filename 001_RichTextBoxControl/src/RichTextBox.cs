@@ -242,7 +242,7 @@ namespace RichTextBoxControl {
 					"then Security, and give the ASPNET account Write access.");
 			} finally {
 				if (stream != null) {
-					((Stream)stream).Close();
+					stream.Close();
 				}
 			}
 		}
@@ -408,13 +408,13 @@ namespace RichTextBoxControl {
 
   		private void EnableToolbarItems(string[] items) {
 			foreach (string item in items) {
-				EnableToolbarItem(item.ToString().ToLower(new CultureInfo("en-US", true)));
+				EnableToolbarItem(item.ToLower(new CultureInfo("en-US", true)));
 			}
 		}
 
 		private void DisableToolbarItems(string[] items) {
 			foreach (string item in items) {
-				DisableToolbarItem(item.ToString().ToLower(new CultureInfo("en-US", true)));
+				DisableToolbarItem(item.ToLower(new CultureInfo("en-US", true)));
 			}
 		}
 
@@ -492,7 +492,7 @@ namespace RichTextBoxControl {
 						break;
 					case DownlevelMode.Message:
 						metaCell.VerticalAlign = System.Web.UI.WebControls.VerticalAlign.Middle;
-						control.Controls.Add(new LiteralControl((string)GetDownlevelMessage()));
+						control.Controls.Add(new LiteralControl(GetDownlevelMessage()));
 						HtmlGenericControl hiddenField1 = new HtmlGenericControl();
 						hiddenField1.TagName = "input";
 						hiddenField1.ID = this.ClientID;
@@ -1494,7 +1494,7 @@ namespace RichTextBoxControl {
 
 		private string ProcessScript(string script) {
 			script = script.Replace("\t","").Replace("\n\n","\n");
-			string obfuscatedScript = ObfuscateScript(script.ToString());
+			string obfuscatedScript = ObfuscateScript(script);
 			return obfuscatedScript;
 				
 		}
@@ -1919,7 +1919,7 @@ namespace RichTextBoxControl {
         /// </devdoc>
         [Bindable(true), Description("Configures which buttons and menus appear on the toolbar"), Category("Layout")]
 		public string ToolbarLayout {
-			get { return (string)(ViewState["ToolbarLayout"].ToString()); }
+			get { return ViewState["ToolbarLayout"].ToString(); }
 			set {
 				DisableAllToolbarItems();
 				string[] items = value.Replace(":" , ",").Split(',');
@@ -2100,7 +2100,7 @@ namespace RichTextBoxControl {
 				if (ViewState["ToolbarErrorText"] == null) {
 					return _resources.GetString("Toolbar_ErrorText");
 				} else {
-					return (string)(ViewState["ToolbarErrorText"].ToString());
+					return ViewState["ToolbarErrorText"].ToString();
 				}				
 			}
 			set { ViewState["ToolbarErrorText"] = value.Replace("'",""); }
@@ -2111,7 +2111,7 @@ namespace RichTextBoxControl {
         /// </devdoc>
 		[Bindable(true), Description("Specifies the name of the CSS class used by the buttons on the toolbar"), Category("Appearance")]
 		public string ButtonCssClass {
-			get { return (string)(ViewState["ButtonCssClass"].ToString()); }
+			get { return ViewState["ButtonCssClass"].ToString(); }
 			set { ViewState["ButtonCssClass"] = value; }
 	    }
 
@@ -2120,7 +2120,7 @@ namespace RichTextBoxControl {
         /// </devdoc>
 		[Bindable(true), Description("Specifies the name of the CSS class used by the menus on the toolbar"), Category("Appearance")]
 		public string MenuCssClass {
-			get { return (string)(ViewState["MenuCssClass"].ToString()); }
+			get { return ViewState["MenuCssClass"].ToString(); }
 			set { ViewState["MenuCssClass"] = value; }
         }
 
@@ -2129,7 +2129,7 @@ namespace RichTextBoxControl {
         /// </devdoc>
 		[Bindable(true), Description("Specifies the URL of the help page that opens when the user clicks the Help button"), Category("Misc")]
 		public string HelpUrl		{
-			get { return (string)(ViewState["HelpUrl"].ToString()); }
+			get { return ViewState["HelpUrl"].ToString(); }
 			set {
 				if (value == null) {
 					throw new ArgumentException("Please specify a non-null string for the value of HelpUrl");
@@ -2586,7 +2586,7 @@ namespace RichTextBoxControl {
 		/// <param name="item">The button or menu to enable, case insensitive</param>
 		public void DisableToolbarItem(string item) {
 			if (item.ToLower(new CultureInfo("en-US", true)) != "separator") {
-				_commandIsEnabled[item.ToString().ToLower(new CultureInfo("en-US", true))] = false;
+				_commandIsEnabled[item.ToLower(new CultureInfo("en-US", true))] = false;
 				ViewState["CommandIsEnabled"] = _commandIsEnabled;
 			}
 		}

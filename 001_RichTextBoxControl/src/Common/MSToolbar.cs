@@ -374,7 +374,7 @@ namespace RichTextBoxControl.Common
 			tMain.Width = new Unit("100%");
 			tMain.CellPadding = 0;
 			tMain.CellSpacing = 0;
-			tMain.BorderWidth = (Unit)1;
+			tMain.BorderWidth = 1;
 			tMain.BorderColor = this.BorderColor;
 			tMain.BorderStyle = this.BorderStyle;
 			// Overrides the fixed width of 1 set just above, so the final border width always
@@ -2268,8 +2268,8 @@ namespace RichTextBoxControl.Common
 			// The list is cloned so that adding the image path changes only this copy, not the
 			// configured EmoticonList.
 			string[] imgList = (string[])EmoticonList.Clone();
-			string[] emotiNames = (string[])EmoticonNames;
-			string emotiPath = (string)EmoticonImagePath;
+			string[] emotiNames = EmoticonNames;
+			string emotiPath = EmoticonImagePath;
 
 			// Each file gets the image path in front, e.g. "/emoticons/" + "smile.gif" gives
 			// "/emoticons/smile.gif", which becomes the item's value and, with no name, its label.
