@@ -354,8 +354,7 @@ namespace RichTextBoxControl {
 				path = path + "/";
 			}
 			
-			path = ProcessUrl(path);
-			return path;
+			return ProcessUrl(path);
 		}
 
 		/// There'a a bug in the ASP.NET code that is used to process images and other URLs in user controls - the root path is not processed.
@@ -1494,8 +1493,7 @@ namespace RichTextBoxControl {
 
 		private string ProcessScript(string script) {
 			script = script.Replace("\t","").Replace("\n\n","\n");
-			string obfuscatedScript = ObfuscateScript(script);
-			return obfuscatedScript;
+			return ObfuscateScript(script);
 				
 		}
 
@@ -2339,8 +2337,7 @@ namespace RichTextBoxControl {
 		[Bindable(true), Description("Specifies the URL path to the bitmap button images"), Category("Appearance")]
 		public string ButtonImagePath {
 			get {
-				string s = ViewState["ButtonImagePath"].ToString();
-				return s;
+				return ViewState["ButtonImagePath"].ToString();
 			}
 			set { ViewState["ButtonImagePath"] = ProcessWebPath(value); }
 		}
@@ -2351,8 +2348,7 @@ namespace RichTextBoxControl {
 		[Bindable(true), Description("Specifies the URL path to the emoticon bitmap images"), Category("Appearance")]
 		public string EmoticonImagePath {
 			get {
-				string s = ViewState["EmoticonImagePath"].ToString();
-				return s;
+				return ViewState["EmoticonImagePath"].ToString();
 			}
 			set { ViewState["EmoticonImagePath"] = ProcessWebPath(value); }
 		}
@@ -2363,8 +2359,7 @@ namespace RichTextBoxControl {
 		[Bindable(true), Description("Specifies the URL path to the color picker page"), Category("Behavior")]
 		public string ColorPickerPath {
 			get {
-                string s = ProcessUrl(ViewState["ColorPickerPath"].ToString());
-				return s;
+                return ProcessUrl(ViewState["ColorPickerPath"].ToString());
 			}
 			set { ViewState["ColorPickerPath"] = ProcessUrl(value); }
 		}

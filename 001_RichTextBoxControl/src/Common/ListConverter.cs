@@ -25,8 +25,7 @@ namespace RichTextBoxControl.Common
         {
             if ((value is string))
             {
-                string[] arr = value.ToString().Split(',');
-                return arr;
+                return value.ToString().Split(',');
 
             }
             return base.ConvertFrom(context, culture, value);

@@ -58,10 +58,8 @@ namespace RichTextBoxControl.Common
         {
             if (IsLoaded)
             {
-                string res = "";
                 string pattern = string.Format("<((embed)|(img)|(script)|(a)|(link))\\s+.*?{0}", string.Format(_attributeValue, "(href)|(src)"));
-                res = Regex.Replace(html, pattern, new MatchEvaluator(Html_ChangeUrlToAbsolute), RegexOptions.IgnoreCase);
-                return res;
+                return Regex.Replace(html, pattern, new MatchEvaluator(Html_ChangeUrlToAbsolute), RegexOptions.IgnoreCase);
             }
             else
             {
@@ -74,8 +72,7 @@ namespace RichTextBoxControl.Common
         private string Html_ChangeUrlToAbsolute(Match m)
         {
             string attributes = string.Format(_attributeValue, "(href)|(src)");
-            string res = Regex.Replace(m.ToString(), attributes, new MatchEvaluator(Html_ChangeUrl), RegexOptions.IgnoreCase);
-            return res;
+            return Regex.Replace(m.ToString(), attributes, new MatchEvaluator(Html_ChangeUrl), RegexOptions.IgnoreCase);
         }
 
         private string Html_ChangeUrl(Match m)

@@ -614,7 +614,7 @@ namespace RichTextBoxControl.Common
 			// followed by a space, and trims one edge whitespace character. Finally it unwraps
 			// attribute-less font or span tags that hold only text, so "<span>Hi</span>" becomes
 			// "Hi", while "<span class=x>Hi</span>" stays.
-			string CASContent = @"
+			return @"
 
 				function RTB_RemoveMSWordMarkup(editdoc) {
 					var allElements = (document.all)?editdoc.all:editdoc.getElementsByTagName('*');
@@ -660,7 +660,6 @@ namespace RichTextBoxControl.Common
 		
 					editdoc.body.innerHTML = htmlText;
 				}";
-			return CASContent;
 
 		}
 
@@ -941,7 +940,7 @@ namespace RichTextBoxControl.Common
 			// the caret moved into the cell. In Gecko nothing happens unless both counts are
 			// positive; each cell gets a br, the table goes in at the range, and the caret is
 			// placed before the first cell's br.
-			string ret = @"
+			return @"
 									function RTB_InsertTable(rtb_ID,rows,columns)
 									{
 										rtb_ID.focus();
@@ -1011,8 +1010,6 @@ namespace RichTextBoxControl.Common
 									}
 
 			";
-
-			return ret;
 		}
 
 		/// <summary>
@@ -1024,7 +1021,7 @@ namespace RichTextBoxControl.Common
 			// The loop skips the selected element. The test (zIndex - max) * type >= 0 keeps the
 			// highest value when type is positive and the lowest when it is negative. The selected
 			// element's zIndex is then set from that value and type.
-			string s = @"		
+			return @"		
 				function RTB_BringOrder(editor, htmlmode, type) {
 					if (htmlmode) return;
 					editor.focus();
@@ -1045,7 +1042,6 @@ namespace RichTextBoxControl.Common
 
 					objReference.style.zIndex=maxZindex+type;
 				}";
-			return s;
 		}
 		/// <summary>
 		/// Emits the table guideline toggle, which marks tables whose border is empty or "0" with
@@ -1057,7 +1053,7 @@ namespace RichTextBoxControl.Common
 			// tables and their TD cells. It sets editor.guidelines only inside the loop, so the
 			// flag changes only when at least one borderless table exists. RTB_GuideLines reads
 			// that flag to pick show or hide.
-			string s = @"		
+			return @"		
 				function RTB_SetBorder(editor, status) {
 					var editdoc=editor.document;
 					var allTables = editdoc.getElementsByTagName('TABLE');
@@ -1100,7 +1096,6 @@ namespace RichTextBoxControl.Common
 						RTB_SetBorder(editor, 'show');
 					}
 				}";
-			return s;
 		}
 		/// <summary>
 		/// Emits RTB_GetRangeReference for the IE selection model.
@@ -1109,7 +1104,7 @@ namespace RichTextBoxControl.Common
 		{
 			// A control selection gives its first item, or null when it is empty. A caret or text
 			// selection gives the range's parent element. Any other selection type gives null.
-			string s = @"
+			return @"
 						function RTB_GetRangeReference(rtb_ID)
 						{
 							rtb_ID.focus();
@@ -1138,7 +1133,6 @@ namespace RichTextBoxControl.Common
 							return objReference;
 						}
 			";
-			return s;
 		}
 
 		/// <summary>
@@ -1427,7 +1421,7 @@ namespace RichTextBoxControl.Common
 			// tagName.search treats tagName as a pattern, so 'H' matches H1 to H6 and also TH. The
 			// element is tested before the BODY check, the result is the matching element or false
 			// at BODY, and item must be inside a body.
-			string checkTag = @"
+			return @"
 			function RTB_CheckTag(item,tagName)
 			{
 				if (item.tagName.search(tagName)!=-1)
@@ -1442,7 +1436,6 @@ namespace RichTextBoxControl.Common
 				return RTB_CheckTag(item,tagName);
 			}
 			";
-			return checkTag;
 		}
 		/// <summary>
 		/// Emits RTBID_SetChk, which unchecks the ShowHTML box so RTB_HtmlMode_&lt;id&gt; then

@@ -52,8 +52,7 @@ namespace RichTextBoxControl.Common
 
 		private Control GetHtmlSeparator()
 		{
-			LiteralControl lit = new LiteralControl( "&nbsp;" );
-			return lit;
+			return new LiteralControl( "&nbsp;" );
 		}
 	}
 }
