@@ -1528,7 +1528,7 @@ namespace RichTextBoxControl.Common
 			}
 			else
 			{
-				lang=""+2;
+				lang=""+(int)CultureBehavior.ServerCurrentCulture;
 			}
 
 			strInit=strInit.Replace("##SpellCheckerCultureBehavior##",lang);
