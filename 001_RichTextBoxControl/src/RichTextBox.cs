@@ -931,8 +931,8 @@ namespace RichTextBoxControl {
 			StringBuilder scripts = new StringBuilder(2500);
 			StringBuilder jsParameters = new StringBuilder(2500);
 			
-			string lo = this.ToolbarLayout.Replace(":" , ",");
-			string[] layout = lo.Split(',');
+			string layoutText = this.ToolbarLayout.Replace(":" , ",");
+			string[] layout = layoutText.Split(',');
 
 			foreach (string item in layout) {
 

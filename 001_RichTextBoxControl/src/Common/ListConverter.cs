@@ -45,11 +45,11 @@ namespace RichTextBoxControl.Common
             if (value is string[] && destinationType == typeof(string))
             {
                 string result = "";
-                string[] mas = (string[])value;
-                for (int i = 0; i < mas.Length; i++)
+                string[] items = (string[])value;
+                for (int i = 0; i < items.Length; i++)
                 {
                     if (i > 0) result += ",";
-                    result += mas[i];
+                    result += items[i];
                 }
                 return result;
             }

@@ -331,7 +331,7 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		public bool CommandIsInLayout(string name)
 		{
-			bool itsOK = false;
+			bool found = false;
 
 			// Splits on both delimiters so row boundaries don't matter. The argument is lowercased
 			// but the layout entries are not, so only lowercase layout entries can match: with
@@ -344,11 +344,11 @@ namespace RichTextBoxControl.Common
 				{
 					// The scan keeps going after a match; the result only depends on whether any
 					// entry matched.
-					itsOK		= true;
+					found		= true;
 				}
 			}
 
-			return itsOK;
+			return found;
 		}
 
 		/// <summary>

@@ -1329,7 +1329,7 @@ namespace RichTextBoxControl.Common
 		{
 			// For example, "<div><p>a</p></div>" becomes "<p>a</p>", since only the div tags fail
 			// the lookahead.
-			string OnPasteScriptStrippingOld = @"
+			string OnPasteScriptStripping = @"
 						function onPaste_RTBID()
 						{
 							if (RTB_HtmlMode_RTBID() == false)
@@ -1352,9 +1352,9 @@ namespace RichTextBoxControl.Common
 
 
 				";
-			OnPasteScriptStrippingOld =OnPasteScriptStrippingOld.Replace(@"RTBID",id);
+			OnPasteScriptStripping =OnPasteScriptStripping.Replace(@"RTBID",id);
 
-			return OnPasteScriptStrippingOld;
+			return OnPasteScriptStripping;
 		}
 		/// <summary>
 		/// Emits RTB_ChangeUrl. When relative URLs are to be kept, the function returns its input
@@ -1443,14 +1443,14 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		public static string SetChk(string id)
 		{
-			string checkTag = @"
+			string setChk = @"
 			function RTBID_SetChk()
 			{
 			document.getElementById('RTBID_ShowHTML').checked = false;
 			}
 			";
-			checkTag = checkTag.Replace("RTBID",id);
-			return checkTag;
+			setChk = setChk.Replace("RTBID",id);
+			return setChk;
 		}
 
 

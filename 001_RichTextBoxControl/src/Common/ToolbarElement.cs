@@ -73,8 +73,8 @@ namespace RichTextBoxControl.Common
 		{
 			get
 			{
-				 System.Globalization.CultureInfo myInfo = new System.Globalization.CultureInfo("en-US");  
-				 return _name.ToLower(myInfo);
+				 System.Globalization.CultureInfo enUsCulture = new System.Globalization.CultureInfo("en-US");  
+				 return _name.ToLower(enUsCulture);
 			}
 		}
 
