@@ -171,57 +171,57 @@ namespace RichTextBoxControl
         private string GetFileName(HttpPostedFile file)
         {
             // make the new filename
-            string _fileNameWithoutExtension = Path.GetFileNameWithoutExtension(file.FileName);
+            string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(file.FileName);
 
-            string _fileExtension = Path.GetExtension(file.FileName);
+            string fileExtension = Path.GetExtension(file.FileName);
 
-            string _imagePath = MapPathSecure(_imagesPath.Value);
+            string imagePath = MapPathSecure(_imagesPath.Value);
             //Creating sub directory for images if not exists.
-            if (!(Directory.Exists(_imagePath)))
+            if (!(Directory.Exists(imagePath)))
             {
-                Directory.CreateDirectory(_imagePath);
+                Directory.CreateDirectory(imagePath);
             }
             // checking for the duplication of file
             int c = 0;
-            string _finalName = Path.Combine(_imagePath, _fileNameWithoutExtension + _fileExtension);
+            string finalName = Path.Combine(imagePath, fileNameWithoutExtension + fileExtension);
 
-            while (File.Exists(_finalName))
+            while (File.Exists(finalName))
             {
                 c = c + 1;
-                _finalName = Path.Combine(_imagePath, String.Format("{0}{1}{2}", _fileNameWithoutExtension, c, _fileExtension));
+                finalName = Path.Combine(imagePath, String.Format("{0}{1}{2}", fileNameWithoutExtension, c, fileExtension));
             }
-            _fileNameWithoutExtension = String.Format("{0}{1}{2}", _fileNameWithoutExtension, (c == 0) ? "" : c.ToString(), _fileExtension);
-            _fileName.Value = ResolveUrl(Path.Combine(_imagesPath.Value, _fileNameWithoutExtension));
+            fileNameWithoutExtension = String.Format("{0}{1}{2}", fileNameWithoutExtension, (c == 0) ? "" : c.ToString(), fileExtension);
+            _fileName.Value = ResolveUrl(Path.Combine(_imagesPath.Value, fileNameWithoutExtension));
 
             //Set full path to image
-            return _finalName;
+            return finalName;
         }
         /// <summary>
         /// On upload button click handler. This method uploading file to the server.
         /// </summary>
         private void UploadButton_Click(object sender, EventArgs e)
         {
-            FileStream _fs = null;
+            FileStream fs = null;
             //try to get uploaded file
-            HttpPostedFile _file = _imageFile.PostedFile;
-            if (_file != null)
+            HttpPostedFile file = _imageFile.PostedFile;
+            if (file != null)
             {
-                int _fileSize = _file.ContentLength;
+                int fileSize = file.ContentLength;
                 // Check the file size and the file type extension
-                if (_file.ContentType.IndexOf("image") == 0 && Regex.IsMatch(Path.GetExtension(_file.FileName), @"^\.(gif|jpe?g|png|bmp)$", RegexOptions.IgnoreCase))
+                if (file.ContentType.IndexOf("image") == 0 && Regex.IsMatch(Path.GetExtension(file.FileName), @"^\.(gif|jpe?g|png|bmp)$", RegexOptions.IgnoreCase))
                 {
-                    if (_fileSize <= FileLimitSize)
+                    if (fileSize <= FileLimitSize)
                     {
                         // Allocate a buffer to read the file into. 
-                        byte[] arrData = new byte[_fileSize];
+                        byte[] arrData = new byte[fileSize];
                         try
                         {
                             //read file
-                            _file.InputStream.Read(arrData, 0, _fileSize);
+                            file.InputStream.Read(arrData, 0, fileSize);
                             //create new file
-                            _fs = new FileStream(GetFileName(_file), FileMode.Create);
+                            fs = new FileStream(GetFileName(file), FileMode.Create);
                             //write file
-                            _fs.Write(arrData, 0, arrData.Length);
+                            fs.Write(arrData, 0, arrData.Length);
                             _isUploaded = true;
                         }
                         catch (UnauthorizedAccessException)
@@ -235,7 +235,7 @@ namespace RichTextBoxControl
                         }
                         finally
                         {
-                            if (_fs != null) _fs.Close();
+                            if (fs != null) fs.Close();
                         }
                     }
                     else
