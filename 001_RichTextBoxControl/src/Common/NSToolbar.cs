@@ -1308,13 +1308,13 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateHelpButton()
 		{
-			ToolbarButton hlp		= new ToolbarButton("help",true);
-			hlp.Title				= _resources.GetString("Toolbar_Help");
+			ToolbarButton btn		= new ToolbarButton("help",true);
+			btn.Title				= _resources.GetString("Toolbar_Help");
 			// A plain link to HelpUrl opened in a new window, with no client script.
-			hlp.HRef				= HelpUrl;
-			hlp.Target				= "_blank";
+			btn.HRef				= HelpUrl;
+			btn.Target				= "_blank";
 
-			this.AddToToolbar(hlp);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1339,15 +1339,15 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateUnderlineButton()
 		{
-			ToolbarButton under		= new ToolbarButton("underline",true,"underline");
-			under.ClientOnClickFunction = "RTB_Underline";
-			under.Title				= _resources.GetString("Toolbar_Underline");
-			under.ScriptBlock		=
+			ToolbarButton btn		= new ToolbarButton("underline",true,"underline");
+			btn.ClientOnClickFunction = "RTB_Underline";
+			btn.Title				= _resources.GetString("Toolbar_Underline");
+			btn.ScriptBlock		=
 				@"
 				function RTB_Underline(editor,htmlmode) { RTB_Format(editor,htmlmode,'underline'); }
 				";
 			
-			this.AddToToolbar(under);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1355,14 +1355,14 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateItalicButton()
 		{
-			ToolbarButton ital		= new ToolbarButton("italic",true,"italic");
-			ital.ClientOnClickFunction = "RTB_Italic";
-			ital.Title				= _resources.GetString("Toolbar_Italic");
-			ital.ScriptBlock		=
+			ToolbarButton btn		= new ToolbarButton("italic",true,"italic");
+			btn.ClientOnClickFunction = "RTB_Italic";
+			btn.Title				= _resources.GetString("Toolbar_Italic");
+			btn.ScriptBlock		=
 				@"
 				function RTB_Italic(editor,htmlmode) { RTB_Format(editor,htmlmode,'italic'); }
 				";
-			this.AddToToolbar(ital);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1371,17 +1371,17 @@ namespace RichTextBoxControl.Common
 		private void CreateLeftJustifyButton()
 		{
 			// The justify buttons differ only in the justify command string handed to RTB_Format.
-			ToolbarButton lj		= new ToolbarButton("leftjustify",true,"justifyleft");
-			lj.ClientOnClickFunction = "RTB_LJustify";
-			lj.Title				= _resources.GetString("Toolbar_LeftJustify");
-			lj.ScriptBlock			=  
+			ToolbarButton btn		= new ToolbarButton("leftjustify",true,"justifyleft");
+			btn.ClientOnClickFunction = "RTB_LJustify";
+			btn.Title				= _resources.GetString("Toolbar_LeftJustify");
+			btn.ScriptBlock			=  
 				@"
 				function RTB_LJustify(editor,htmlmode) { 
 					RTB_Format(editor,htmlmode,'justifyleft'); 
 				}
 				";
 		
-			this.AddToToolbar(lj);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1389,17 +1389,17 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateCenterJustifyButton()
 		{
-			ToolbarButton cj		= new ToolbarButton("centerjustify",true,"justifycenter");
-			cj.ClientOnClickFunction = "RTB_CJustify";
-			cj.Title				= _resources.GetString("Toolbar_CenterJustify");
-			cj.ScriptBlock			=  
+			ToolbarButton btn		= new ToolbarButton("centerjustify",true,"justifycenter");
+			btn.ClientOnClickFunction = "RTB_CJustify";
+			btn.Title				= _resources.GetString("Toolbar_CenterJustify");
+			btn.ScriptBlock			=  
 				@"
 				function RTB_CJustify(editor,htmlmode) { 
 					RTB_Format(editor,htmlmode,'justifycenter'); 
 				}
 				";
 
-			this.AddToToolbar(cj);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1407,15 +1407,15 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateNumberedListButton()
 		{
-			ToolbarButton nml		= new ToolbarButton("numberedlist",true,"insertorderedlist");
-			nml.ClientOnClickFunction = "RTB_Numbered";
-			nml.Title				= _resources.GetString("Toolbar_NumberedList");
-			nml.ScriptBlock			=  
+			ToolbarButton btn		= new ToolbarButton("numberedlist",true,"insertorderedlist");
+			btn.ClientOnClickFunction = "RTB_Numbered";
+			btn.Title				= _resources.GetString("Toolbar_NumberedList");
+			btn.ScriptBlock			=  
 				@"
 				function RTB_Numbered(editor,htmlmode) { RTB_Format(editor,htmlmode,'insertorderedlist'); }
 				";
 
-			this.AddToToolbar(nml);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1423,15 +1423,15 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateBulletsButton()
 		{
-			ToolbarButton bull		= new ToolbarButton("bullets",true,"insertunorderedlist");
-			bull.ClientOnClickFunction = "RTB_Bullets";
-			bull.Title				= _resources.GetString("Toolbar_BulletList");
-			bull.ScriptBlock		=  
+			ToolbarButton btn		= new ToolbarButton("bullets",true,"insertunorderedlist");
+			btn.ClientOnClickFunction = "RTB_Bullets";
+			btn.Title				= _resources.GetString("Toolbar_BulletList");
+			btn.ScriptBlock		=  
 
 				@"
 				function RTB_Bullets(editor,htmlmode) { RTB_Format(editor,htmlmode,'insertunorderedlist'); }
 				";
-			this.AddToToolbar(bull);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1441,15 +1441,15 @@ namespace RichTextBoxControl.Common
 		{
 			// Indent and outdent pass no command string to the constructor, although their scripts
 			// still call RTB_Format with one.
-			ToolbarButton ind		= new ToolbarButton("indent",true);
-			ind.ClientOnClickFunction = "RTB_Indent";
-			ind.Title				= _resources.GetString("Toolbar_Indent");
-			ind.ScriptBlock			=  
+			ToolbarButton btn		= new ToolbarButton("indent",true);
+			btn.ClientOnClickFunction = "RTB_Indent";
+			btn.Title				= _resources.GetString("Toolbar_Indent");
+			btn.ScriptBlock			=  
 				@"
 				function RTB_Indent(editor,htmlmode) { RTB_Format(editor,htmlmode,'indent'); }
 				";
 
-			this.AddToToolbar(ind);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1457,15 +1457,15 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateOutdentButton()
 		{
-			ToolbarButton outd		= new ToolbarButton("outdent",true);
-			outd.ClientOnClickFunction = "RTB_Outdent";
-			outd.Title				= _resources.GetString("Toolbar_Outdent");
-			outd.ScriptBlock		=  
+			ToolbarButton btn		= new ToolbarButton("outdent",true);
+			btn.ClientOnClickFunction = "RTB_Outdent";
+			btn.Title				= _resources.GetString("Toolbar_Outdent");
+			btn.ScriptBlock		=  
 				@"
 				function RTB_Outdent(editor,htmlmode) { RTB_Format(editor,htmlmode,'outdent'); }
 				";
 
-			this.AddToToolbar(outd);
+			this.AddToToolbar(btn);
 		}
 
 
@@ -1504,17 +1504,17 @@ namespace RichTextBoxControl.Common
 		private void CreateRightJustifyButton()
 		{
 
-			ToolbarButton rj		= new ToolbarButton("rightjustify",true,"justifyright");
-			rj.ClientOnClickFunction = "RTB_RJustify";
-			rj.Title				= _resources.GetString("Toolbar_RightJustify");
-			rj.ScriptBlock			=  
+			ToolbarButton btn		= new ToolbarButton("rightjustify",true,"justifyright");
+			btn.ClientOnClickFunction = "RTB_RJustify";
+			btn.Title				= _resources.GetString("Toolbar_RightJustify");
+			btn.ScriptBlock			=  
 				@"
 				function RTB_RJustify(editor,htmlmode) { 
 					RTB_Format(editor,htmlmode,'justifyright'); 
 				}
 				";
 				
-			this.AddToToolbar(rj);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1524,10 +1524,10 @@ namespace RichTextBoxControl.Common
 		{
 			// If execCommand throws, the confirm text attributes the failure to security settings
 			// and offers to open a page about them in a new window.
-			ToolbarButton x		= new ToolbarButton("cut",true);
-			x.ClientOnClickFunction = "RTB_Cut";
-			x.Title				= _resources.GetString("Toolbar_Cut");
-			x.ScriptBlock		=  
+			ToolbarButton btn		= new ToolbarButton("cut",true);
+			btn.ClientOnClickFunction = "RTB_Cut";
+			btn.Title				= _resources.GetString("Toolbar_Cut");
+			btn.ScriptBlock		=  
 								@"
 								function RTB_Cut(editor,htmlmode)
 								{
@@ -1540,7 +1540,7 @@ namespace RichTextBoxControl.Common
 											window.open('http://www.mozilla.org/editor/midasdemo/securityprefs.html','_blank');
 							}
 								}";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1549,10 +1549,10 @@ namespace RichTextBoxControl.Common
 		private void CreateCopyButton()
 		{
 			// Copy uses the same try-and-confirm fallback as cut.
-			ToolbarButton x		= new ToolbarButton("copy",true);
-			x.ClientOnClickFunction = "RTB_Copy";
-			x.Title				= _resources.GetString("Toolbar_Copy");
-			x.ScriptBlock		=  
+			ToolbarButton btn		= new ToolbarButton("copy",true);
+			btn.ClientOnClickFunction = "RTB_Copy";
+			btn.Title				= _resources.GetString("Toolbar_Copy");
+			btn.ScriptBlock		=  
 				@"
 				function RTB_Copy(editor,htmlmode)
 				{
@@ -1565,7 +1565,7 @@ namespace RichTextBoxControl.Common
 							window.open('http://www.mozilla.org/editor/midasdemo/securityprefs.html','_blank');
 		}
 				}";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1575,10 +1575,10 @@ namespace RichTextBoxControl.Common
 		{
 			// Paste passes false rather than an empty string as the second execCommand argument
 			// but otherwise matches cut and copy.
-			ToolbarButton b		= new ToolbarButton("paste",true);
-			b.ClientOnClickFunction = "RTB_Paste";
-			b.Title				= _resources.GetString("Toolbar_Paste");
-			b.ScriptBlock		=  
+			ToolbarButton btn		= new ToolbarButton("paste",true);
+			btn.ClientOnClickFunction = "RTB_Paste";
+			btn.Title				= _resources.GetString("Toolbar_Paste");
+			btn.ScriptBlock		=  
 				@"
 				function RTB_Paste(editor,htmlmode)
 				{
@@ -1591,7 +1591,7 @@ namespace RichTextBoxControl.Common
 							window.open('http://www.mozilla.org/editor/midasdemo/securityprefs.html','_blank');
 		}
 				}";
-			this.AddToToolbar(b);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1601,10 +1601,10 @@ namespace RichTextBoxControl.Common
 		{
 			// Undo and redo skip the HTML-mode check that most other scripts make and run
 			// execCommand directly.
-			ToolbarButton u		= new ToolbarButton("undo",true);
-			u.ClientOnClickFunction = "RTB_Undo";
-			u.Title				= _resources.GetString("Toolbar_Undo");
-			u.ScriptBlock		=  
+			ToolbarButton btn		= new ToolbarButton("undo",true);
+			btn.ClientOnClickFunction = "RTB_Undo";
+			btn.Title				= _resources.GetString("Toolbar_Undo");
+			btn.ScriptBlock		=  
 				@"
 				function RTB_Undo(editor,htmlmode)
 				{
@@ -1612,7 +1612,7 @@ namespace RichTextBoxControl.Common
 					editor.document.execCommand('undo','',null);
 				}
 				";
-			this.AddToToolbar(u);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1642,14 +1642,14 @@ namespace RichTextBoxControl.Common
 		{
 			// The element is named insertrule while the command string passed to RTB_Format is
 			// inserthorizontalrule.
-			ToolbarButton h		= new ToolbarButton("insertrule", true);
-			h.ClientOnClickFunction = "RTB_HRule";
-			h.Title				= _resources.GetString("Toolbar_InsertRule");
-			h.ScriptBlock		=  
+			ToolbarButton btn		= new ToolbarButton("insertrule", true);
+			btn.ClientOnClickFunction = "RTB_HRule";
+			btn.Title				= _resources.GetString("Toolbar_InsertRule");
+			btn.ScriptBlock		=  
 				@"
 				function RTB_HRule(editor,htmlmode) { RTB_Format(editor,htmlmode,'inserthorizontalrule'); }
 				";
-			this.AddToToolbar(h);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1657,14 +1657,14 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateSubscriptButton()
 		{
-			ToolbarButton x		= new ToolbarButton("subscript", true, "subscript");
-			x.ClientOnClickFunction = "RTB_Subscript";
-			x.Title				= _resources.GetString("Toolbar_Subscript");
-			x.ScriptBlock		=  
+			ToolbarButton btn		= new ToolbarButton("subscript", true, "subscript");
+			btn.ClientOnClickFunction = "RTB_Subscript";
+			btn.Title				= _resources.GetString("Toolbar_Subscript");
+			btn.ScriptBlock		=  
 				@"
 				function RTB_Subscript(editor,htmlmode) { RTB_Format(editor,htmlmode,'subscript'); }
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1672,14 +1672,14 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateSuperscriptButton()
 		{
-			ToolbarButton x		= new ToolbarButton("superscript",true,"superscript");
-			x.ClientOnClickFunction = "RTB_Superscript";
-			x.Title				= _resources.GetString("Toolbar_Superscript");
-			x.ScriptBlock		=  
+			ToolbarButton btn		= new ToolbarButton("superscript",true,"superscript");
+			btn.ClientOnClickFunction = "RTB_Superscript";
+			btn.Title				= _resources.GetString("Toolbar_Superscript");
+			btn.ScriptBlock		=  
 				@"
 				function RTB_Superscript(editor,htmlmode) { RTB_Format(editor,htmlmode,'superscript'); }
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -1687,14 +1687,14 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateStrikethroughButton()
 		{
-			ToolbarButton x		= new ToolbarButton("strikethrough",true, "strikethrough");
-			x.ClientOnClickFunction = "RTB_Strikethrough";
-			x.Title				= _resources.GetString("Toolbar_Strikethrough");
-			x.ScriptBlock		=  
+			ToolbarButton btn		= new ToolbarButton("strikethrough",true, "strikethrough");
+			btn.ClientOnClickFunction = "RTB_Strikethrough";
+			btn.Title				= _resources.GetString("Toolbar_Strikethrough");
+			btn.ScriptBlock		=  
 				@"
 				function RTB_Strikethrough(editor,htmlmode) { RTB_Format(editor,htmlmode,'strikethrough'); }
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2027,19 +2027,19 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateSelectAllButton()
 		{
-			ToolbarButton a	= new ToolbarButton("selectall",true);
-			a.ClientOnClickFunction = "RTB_SelectAll";
-			a.Title				= _resources.GetString("Toolbar_SelectAll");
+			ToolbarButton btn	= new ToolbarButton("selectall",true);
+			btn.ClientOnClickFunction = "RTB_SelectAll";
+			btn.Title				= _resources.GetString("Toolbar_SelectAll");
 			// Select all goes through RTB_Format with the SelectAll command rather than calling
 			// execCommand itself.
-			a.ScriptBlock		=  
+			btn.ScriptBlock		=  
 				@"
 				function RTB_SelectAll(editor,htmlmode)
 				{
 					RTB_Format(editor,htmlmode,'SelectAll');
 				}
 				";
-			this.AddToToolbar(a);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2047,17 +2047,17 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateFullyJustifyButton()
 		{
-			ToolbarButton a	= new ToolbarButton("fullyjustify",true,"JustifyFull");
-			a.ClientOnClickFunction = "RTB_FullyJustify";
-			a.Title				= _resources.GetString("Toolbar_FullJustify");
-			a.ScriptBlock		=  
+			ToolbarButton btn	= new ToolbarButton("fullyjustify",true,"JustifyFull");
+			btn.ClientOnClickFunction = "RTB_FullyJustify";
+			btn.Title				= _resources.GetString("Toolbar_FullJustify");
+			btn.ScriptBlock		=  
 				@"
 				function RTB_FullyJustify(editor,htmlmode)
 				{
 					RTB_Format(editor,htmlmode,'JustifyFull');
 				}
 				";
-			this.AddToToolbar(a);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2065,17 +2065,17 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreatePrintButton()
 		{
-			ToolbarButton t	= new ToolbarButton("print",true);
-			t.ClientOnClickFunction = "RTB_Print";
-			t.Title				= _resources.GetString("Toolbar_Print");
+			ToolbarButton btn	= new ToolbarButton("print",true);
+			btn.ClientOnClickFunction = "RTB_Print";
+			btn.Title				= _resources.GetString("Toolbar_Print");
 			// Prints the editor's window object; there is no HTML-mode check.
-			t.ScriptBlock		= 
+			btn.ScriptBlock		= 
 				@"
 				function RTB_Print(editor,htmlmode) { 
 						editor.print(); 
 						}
 				";
-			this.AddToToolbar(t);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2083,12 +2083,12 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateInsertDateButton()
 		{
-			ToolbarButton a	= new ToolbarButton("insertdate",true);
-			a.ClientOnClickFunction = "RTB_Date";
-			a.Title				= _resources.GetString("Toolbar_InsertDate");
+			ToolbarButton btn	= new ToolbarButton("insertdate",true);
+			btn.ClientOnClickFunction = "RTB_Date";
+			btn.Title				= _resources.GetString("Toolbar_InsertDate");
 			// Inserts the browser's locale date string at the caret, using the same deletion and
 			// insertion steps as the insert menu script.
-			a.ScriptBlock		=  
+			btn.ScriptBlock		=  
 				@"
 				function RTB_Date(editor,htmlmode)
 				{
@@ -2119,7 +2119,7 @@ namespace RichTextBoxControl.Common
 					sel.addRange(range);	
 				}
 				";
-			this.AddToToolbar(a);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2128,11 +2128,11 @@ namespace RichTextBoxControl.Common
 		private void CreateInsertTimeButton()
 		{
 			// time button
-			ToolbarButton a	= new ToolbarButton("inserttime",true);
-			a.ClientOnClickFunction = "RTB_Time";
-			a.Title				= _resources.GetString("Toolbar_InsertTime");
+			ToolbarButton btn	= new ToolbarButton("inserttime",true);
+			btn.ClientOnClickFunction = "RTB_Time";
+			btn.Title				= _resources.GetString("Toolbar_InsertTime");
 			// Same insertion steps as the date button, with the locale time string.
-			a.ScriptBlock		=  
+			btn.ScriptBlock		=  
 				@"
 				function RTB_Time(editor,htmlmode)
 				{
@@ -2163,7 +2163,7 @@ namespace RichTextBoxControl.Common
 					sel.addRange(range);	
 				}
 				";
-			this.AddToToolbar(a);
+			this.AddToToolbar(btn);
 		}
     
 		/// <summary>
@@ -2171,10 +2171,10 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateFontForeColorPicker()
 		{
-			ToolbarButton fcolorpick			= new ToolbarButton("fontforecolorpicker",true);
-			fcolorpick.Enabled					= true;
-			fcolorpick.Title					= _resources.GetString("Toolbar_TextColor");
-			fcolorpick.ClientOnClickFunction	= "button_out(this,'fontforecolorpicker');RTB_ForeColorPicker";
+			ToolbarButton btn			= new ToolbarButton("fontforecolorpicker",true);
+			btn.Enabled					= true;
+			btn.Title					= _resources.GetString("Toolbar_TextColor");
+			btn.ClientOnClickFunction	= "button_out(this,'fontforecolorpicker');RTB_ForeColorPicker";
 
 			// A non-empty ColorPickerPath switches to a popup window at that path, passing the
 			// editor name and the command in the query string, e.g.
@@ -2182,7 +2182,7 @@ namespace RichTextBoxControl.Common
 			// ColorPickerPath must not be null, since its Length is read.
 			if( ColorPickerPath.Length > 0 )
 			{
-				fcolorpick.ScriptBlock= @"
+				btn.ScriptBlock= @"
 					function RTB_ForeColorPicker(editor,htmlmode)
 					{
 						if (htmlmode) return;
@@ -2225,10 +2225,10 @@ namespace RichTextBoxControl.Common
 					";
 				script			= script.Replace("TOOLBARERRORTEXT",ToolbarErrorText);
 				script			= script.Replace("RTBID",ClientID);
-				fcolorpick.ScriptBlock 	= script;
+				btn.ScriptBlock 	= script;
 			}
 
-			this.AddToToolbar(fcolorpick);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2236,16 +2236,16 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateFontBackColorPicker()
 		{
-			ToolbarButton bcolorpick			= new ToolbarButton("fontbackcolorpicker",true);
-			bcolorpick.Enabled					= true;
-			bcolorpick.Title					= _resources.GetString("Toolbar_TextHighlight");
-			bcolorpick.ClientOnClickFunction	= "button_out(this,'fontbackcolorpicker');RTB_BackColorPicker";
+			ToolbarButton btn			= new ToolbarButton("fontbackcolorpicker",true);
+			btn.Enabled					= true;
+			btn.Title					= _resources.GetString("Toolbar_TextHighlight");
+			btn.ClientOnClickFunction	= "button_out(this,'fontbackcolorpicker');RTB_BackColorPicker";
 
 			// Same choice between popup and in-page dialog as the foreground picker, with the
 			// command 'backcolor' in the popup query string.
 			if( ColorPickerPath.Length > 0 )
 			{
-				bcolorpick.ScriptBlock= @"
+				btn.ScriptBlock= @"
 					function RTB_BackColorPicker(editor,htmlmode)
 					{
 						if (htmlmode) return;
@@ -2286,9 +2286,9 @@ namespace RichTextBoxControl.Common
 					";
 				script			= script.Replace("TOOLBARERRORTEXT",ToolbarErrorText);
 				script			= script.Replace("RTBID",ClientID);
-				bcolorpick.ScriptBlock 	= script;
+				btn.ScriptBlock 	= script;
 			}
-			this.AddToToolbar(bcolorpick);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2357,11 +2357,11 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateRemoveFormattingButton()
 		{
-			ToolbarButton x		= new ToolbarButton("removeformatting",true);
-			x.ClientOnClickFunction = "RTB_RemoveFormatting";
-			x.Title				= _resources.GetString("Toolbar_RemoveFormatting");
+			ToolbarButton btn		= new ToolbarButton("removeformatting",true);
+			btn.ClientOnClickFunction = "RTB_RemoveFormatting";
+			btn.Title				= _resources.GetString("Toolbar_RemoveFormatting");
 			// Removes inline formatting first and then resets the block format of the selection.
-			x.ScriptBlock		=  
+			btn.ScriptBlock		=  
 				@"
 				function RTB_RemoveFormatting(editor,htmlmode)
 				{
@@ -2371,7 +2371,7 @@ namespace RichTextBoxControl.Common
 					editor.document.execCommand('formatBlock','','Normal');
 				}
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2379,11 +2379,11 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateRemoveLinkButton()
 		{
-			ToolbarButton x		= new ToolbarButton("removelink",true);
-			x.ClientOnClickFunction = "RTB_RemoveLink";
-			x.Title				= _resources.GetString("Toolbar_RemoveLink");
+			ToolbarButton btn		= new ToolbarButton("removelink",true);
+			btn.ClientOnClickFunction = "RTB_RemoveLink";
+			btn.Title				= _resources.GetString("Toolbar_RemoveLink");
 			// Unlinks the selection and then also removes its inline formatting.
-			x.ScriptBlock		=  
+			btn.ScriptBlock		=  
 				@"
 				function RTB_RemoveLink(editor,htmlmode)
 				{
@@ -2393,7 +2393,7 @@ namespace RichTextBoxControl.Common
 					editor.document.execCommand('removeFormat','','');
 				}
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2476,15 +2476,15 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateAbsolutelyPositionButton()
 		{
-			ToolbarButton x		= new ToolbarButton("absolutelyposition",true);
-			x.ClientOnClickFunction = "RTB_AbsolutelyPosition";
-			x.Title				= _resources.GetString("Toolbar_AbsolutePosition");
+			ToolbarButton btn		= new ToolbarButton("absolutelyposition",true);
+			btn.ClientOnClickFunction = "RTB_AbsolutelyPosition";
+			btn.Title				= _resources.GetString("Toolbar_AbsolutePosition");
 			// The target is a lone selected IMG, otherwise the selection's container element, or
 			// the parent of a text container; the body is never changed. Each click toggles: a
 			// non-absolute target becomes absolute, an absolute one returns to static with left
 			// and top reset to 0. A moved IMG is reinserted because the working element came from
 			// a cloned fragment.
-			x.ScriptBlock		=  
+			btn.ScriptBlock		=  
 				@"
 				function RTB_AbsolutelyPosition(editor,htmlmode)
 				{
@@ -2531,7 +2531,7 @@ namespace RichTextBoxControl.Common
 					}
 				}
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2539,13 +2539,13 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateMoveBackwardsButton()
 		{
-			ToolbarButton x		= new ToolbarButton("movebackwards",true);
-			x.ClientOnClickFunction = "RTB_MoveBackwards";
-			x.Title				= _resources.GetString("Toolbar_SendBackwards");
+			ToolbarButton btn		= new ToolbarButton("movebackwards",true);
+			btn.ClientOnClickFunction = "RTB_MoveBackwards";
+			btn.Title				= _resources.GetString("Toolbar_SendBackwards");
 			// Uses the negated comparison, keeping an element's z-index whenever it is at or below
 			// the running value, which starts at 0; the result maps to 0 when at most 1 and
 			// otherwise drops by one. Only an absolutely positioned target receives it.
-			x.ScriptBlock		=  
+			btn.ScriptBlock		=  
 				@"
 				function RTB_MoveBackwards(editor,htmlmode)
 				{
@@ -2596,7 +2596,7 @@ namespace RichTextBoxControl.Common
 					sel.addRange(range);
 				}
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2604,14 +2604,14 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateBringForwardsButton()
 		{
-			ToolbarButton x		= new ToolbarButton("bringforwards",true);
-			x.ClientOnClickFunction = "RTB_BringForwards";
-			x.Title				= _resources.GetString("Toolbar_BringForwards");
+			ToolbarButton btn		= new ToolbarButton("bringforwards",true);
+			btn.ClientOnClickFunction = "RTB_BringForwards";
+			btn.Title				= _resources.GetString("Toolbar_BringForwards");
 			// Scans every element for the highest numeric inline z-index, starting from 0; an
 			// empty z-index parses to NaN, fails the comparison and is ignored. An absolutely
 			// positioned target gets that value plus one, so a highest value of 3 gives 4, and the
 			// caret is then placed after the target.
-			x.ScriptBlock		=  
+			btn.ScriptBlock		=  
 				@"
 				function RTB_BringForwards(editor,htmlmode)
 				{
@@ -2662,7 +2662,7 @@ namespace RichTextBoxControl.Common
 					sel.addRange(range);
 				}
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2670,9 +2670,9 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateInsertTableButton()
 		{
-			ToolbarButton x		= new ToolbarButton("inserttable",true);
-			x.ClientOnClickFunction = "RTB_InsertDefaultTable";
-			x.Title				= _resources.GetString("Toolbar_InsertTable");
+			ToolbarButton btn		= new ToolbarButton("inserttable",true);
+			btn.ClientOnClickFunction = "RTB_InsertDefaultTable";
+			btn.Title				= _resources.GetString("Toolbar_InsertTable");
 			string script		=  
 				@"
 
@@ -2687,9 +2687,9 @@ namespace RichTextBoxControl.Common
 			// and TableDefaultColumns 4 produce RTB_InsertTable(editor,3,4) in the script.
 			script				= script.Replace("TABLEDEFAULTROWS",TableDefaultRows.ToString());
 			script				= script.Replace("TABLEDEFAULTCOLUMNS",TableDefaultColumns.ToString());
-			x.ScriptBlock		= script;
+			btn.ScriptBlock		= script;
 
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2697,9 +2697,9 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateTableEditorButton()
 		{
-			ToolbarButton x		= new ToolbarButton("edittable",true);
-			x.ClientOnClickFunction = "button_out(this,'edittable');RTB_EditTable";
-			x.Title				= _resources.GetString("Toolbar_EditTable");
+			ToolbarButton btn		= new ToolbarButton("edittable",true);
+			btn.ClientOnClickFunction = "button_out(this,'edittable');RTB_EditTable";
+			btn.Title				= _resources.GetString("Toolbar_EditTable");
 			// The dialog resolves the table from the caret: a text node is first mapped by
 			// RTB_mozillaFindParentTag, then a TD, TR or TBODY is walked up three, two or one
 			// levels to the table, and anything else ends the function. Only a TD sets
@@ -2914,8 +2914,8 @@ namespace RichTextBoxControl.Common
 			// apply only when they parse to zero or more.
 			script				= script.Replace("TOOLBARERRORTEXT",ToolbarErrorText);
 			script				= script.Replace("RTBID",ClientID);
-			x.ScriptBlock		= script;
-			this.AddToToolbar(x);
+			btn.ScriptBlock		= script;
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2923,14 +2923,14 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateToggleGuidelinesButton()
 		{
-			ToolbarButton x		= new ToolbarButton("toggleguidelines",true);
-			x.ClientOnClickFunction = "RTB_ToggleGuidelines";
-			x.Title				= _resources.GetString("Toolbar_ToggleGuidelines");
+			ToolbarButton btn		= new ToolbarButton("toggleguidelines",true);
+			btn.ClientOnClickFunction = "RTB_ToggleGuidelines";
+			btn.Title				= _resources.GetString("Toolbar_ToggleGuidelines");
 			// Finds its own button by replacing a trailing 'x5' in the editor name with
 			// 'toggleguidelines', then swaps its image by cutting 4 or 9 characters: 'guides.gif'
 			// becomes 'guides_over.gif' and back. It then calls RTB_GuideLines, which GetScript
 			// supplies when this command or mergecells is enabled.
-			x.ScriptBlock		=
+			btn.ScriptBlock		=
 				@"
 				function RTB_ToggleGuidelines(editor,htmlmode)
 				{
@@ -2953,7 +2953,7 @@ namespace RichTextBoxControl.Common
 					RTB_GuideLines(editor,htmlmode);
 				}
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -2961,14 +2961,14 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateInsertRowButton()
 		{
-			ToolbarButton x		= new ToolbarButton("insertrow",true);
-			x.ClientOnClickFunction = "RTB_insertRow";
-			x.Title				= _resources.GetString("Toolbar_InsertTableRow");
+			ToolbarButton btn		= new ToolbarButton("insertrow",true);
+			btn.ClientOnClickFunction = "RTB_insertRow";
+			btn.Title				= _resources.GetString("Toolbar_InsertTableRow");
 			// Inserts a new row below the current one by cloning the current row, placing an empty
 			// row with the same number of cells after the clone and removing the existing row, so
 			// the cells above keep their content. Outside a table it inserts a one-row table with
 			// three empty cells and width 75, that is 25 times 3.
-			x.ScriptBlock		= 
+			btn.ScriptBlock		= 
 							@"
 							function RTB_insertRow(editor,htmlmode)
 							{
@@ -3051,7 +3051,7 @@ namespace RichTextBoxControl.Common
 								}
 							}
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -3059,14 +3059,14 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateInsertColumnButton()
 		{
-			ToolbarButton x		= new ToolbarButton("insertcolumn",true);
-			x.ClientOnClickFunction = "RTB_insertColumn";
-			x.Title				= _resources.GetString("Toolbar_InsertTableColumn");
+			ToolbarButton btn		= new ToolbarButton("insertcolumn",true);
+			btn.ClientOnClickFunction = "RTB_insertColumn";
+			btn.Title				= _resources.GetString("Toolbar_InsertTableColumn");
 			// In a TD it finds the cell's index by testing which cell of the row intersects a
 			// range around it, then in every row replaces the cell at that index with a clone
 			// followed by an empty cell, adding a column to its right. A TR appends a cell to each
 			// row; outside a table it inserts a three-row, one-column table.
-			x.ScriptBlock		=
+			btn.ScriptBlock		=
 								@"
 					function RTB_insertColumn(editor,htmlmode)
 					{
@@ -3152,7 +3152,7 @@ namespace RichTextBoxControl.Common
 						}
 					}
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -3160,13 +3160,13 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateDeleteRowButton()
 		{
-			ToolbarButton x		= new ToolbarButton("deleterow",true);
-			x.ClientOnClickFunction = "RTB_DeleteRow";
-			x.Title				= _resources.GetString("Toolbar_DeleteTableRow");
+			ToolbarButton btn		= new ToolbarButton("deleterow",true);
+			btn.ClientOnClickFunction = "RTB_DeleteRow";
+			btn.Title				= _resources.GetString("Toolbar_DeleteTableRow");
 			// Removes the caret's row. When the row's parent has no TR left afterwards, that
 			// parent's parent is removed, which for a TD caret is the table around the emptied
 			// TBODY; otherwise the caret moves into the first row.
-			x.ScriptBlock		=
+			btn.ScriptBlock		=
 								@"
 									function RTB_DeleteRow(editor,htmlmode)
 									{
@@ -3207,7 +3207,7 @@ namespace RichTextBoxControl.Common
 										}
 									}
 									";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -3215,14 +3215,14 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateDeleteColumnButton()
 		{
-			ToolbarButton x		= new ToolbarButton("deletecolumn",true);
-			x.ClientOnClickFunction = "RTB_DeleteColumn";
-			x.Title				= _resources.GetString("Toolbar_DeleteTableColumn");
+			ToolbarButton btn		= new ToolbarButton("deletecolumn",true);
+			btn.ClientOnClickFunction = "RTB_DeleteColumn";
+			btn.Title				= _resources.GetString("Toolbar_DeleteTableColumn");
 			// For each row, removes the cell at the caret's column index, or the last child when
 			// the row is shorter, and drops rows left without a TD; if no rows remain the table is
 			// removed as in delete row. Example: caret in column 1 with rows of 3, 3 and 1 cells,
 			// and the third row loses its only cell and is removed.
-			x.ScriptBlock		=
+			btn.ScriptBlock		=
 				@"
 									function RTB_DeleteColumn(editor,htmlmode)
 									{
@@ -3279,7 +3279,7 @@ namespace RichTextBoxControl.Common
 										}
 									}
 									";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -3287,13 +3287,13 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateMergeCellsButton()
 		{
-			ToolbarButton x		= new ToolbarButton("mergecells",true);
-			x.ClientOnClickFunction = "RTB_MergeCells";
-			x.Title				= _resources.GetString("Toolbar_MergeCells");
+			ToolbarButton btn		= new ToolbarButton("mergecells",true);
+			btn.ClientOnClickFunction = "RTB_MergeCells";
+			btn.Title				= _resources.GetString("Toolbar_MergeCells");
 			// Merges the caret cell with the cell to its right by appending that cell's HTML and
 			// adding the column spans, so spans 1 and 2 give one cell spanning 3. In a row's last
 			// cell nothing is merged, but the caret still moves to the start of the cell.
-			x.ScriptBlock		=
+			btn.ScriptBlock		=
 								@"
 				function RTB_MergeCells(editor,htmlmode)
 				{
@@ -3338,7 +3338,7 @@ namespace RichTextBoxControl.Common
 					}  else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);}
 				}
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -3346,16 +3346,16 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateSplitCellButton()
 		{
-			ToolbarButton x		= new ToolbarButton("splitcell",true);
-			x.ClientOnClickFunction = "RTB_SplitCell";
-			x.Title				= _resources.GetString("Toolbar_SplitCell");
+			ToolbarButton btn		= new ToolbarButton("splitcell",true);
+			btn.ClientOnClickFunction = "RTB_SplitCell";
+			btn.Title				= _resources.GetString("Toolbar_SplitCell");
 			// A cell spanning several columns gives up one to a new empty cell after it: span 3
 			// becomes 2 plus 1. A single-column cell gets a new cell after it, and every other row
 			// widens the cell covering the same column position, found from sumColSpan, the
 			// column count up to and including the split cell. Example: rows with spans 1,1 and 2;
 			// splitting the second cell gives sumColSpan 2, and the other row's cell grows to
 			// span 3.
-			x.ScriptBlock		=
+			btn.ScriptBlock		=
 				@"
 				function RTB_SplitCell(editor,htmlmode)
 				{
@@ -3446,7 +3446,7 @@ namespace RichTextBoxControl.Common
 				} else {sel.collapse(editor.document.getElementsByTagName('body')[0].firstChild,0);}
 			}
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -3455,12 +3455,12 @@ namespace RichTextBoxControl.Common
 		private void CreateCleanMSWordButton()
 		{
 			// control if word button
-			ToolbarButton x		= new ToolbarButton("cleanmsword",true);
+			ToolbarButton btn		= new ToolbarButton("cleanmsword",true);
 			// Runs the markup cleaner over the editor's document; the helper comes from GetScript,
 			// which adds it only while this command is enabled.
-			x.ClientOnClickFunction = "RTB_CleanMSWord";
-			x.Title				= _resources.GetString("Toolbar_MSWordClean");
-			x.ScriptBlock		=
+			btn.ClientOnClickFunction = "RTB_CleanMSWord";
+			btn.Title				= _resources.GetString("Toolbar_MSWordClean");
+			btn.ScriptBlock		=
 				@"
 				function RTB_CleanMSWord(editor,htmlmode)
 				{
@@ -3469,7 +3469,7 @@ namespace RichTextBoxControl.Common
 					RTB_RemoveMSWordMarkup(editor.document);
 				}
 				";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -3477,16 +3477,16 @@ namespace RichTextBoxControl.Common
 		/// </summary>
 		private void CreateFullScreen()
 		{
-			ToolbarButton x		= new ToolbarButton("fullscreen",true);
-			x.ClientOnClickFunction = "RTB_FullScreen";
-			x.Title				= _resources.GetString("Toolbar_Full_screen");
+			ToolbarButton btn		= new ToolbarButton("fullscreen",true);
+			btn.ClientOnClickFunction = "RTB_FullScreen";
+			btn.Title				= _resources.GetString("Toolbar_Full_screen");
 			// Climbs eight parents from the element whose id is the editor name to reach the
 			// editor's outer table, and stores window position, window size and table size as
 			// properties on it so the second click can restore them. The first click moves and
 			// resizes the window to the available screen and sizes the table to the viewport,
 			// showing the button cell inset; the second reverses all of it. Either way the page
 			// scrolls to the table.
-			x.ScriptBlock		=
+			btn.ScriptBlock		=
 				@"
 				function RTB_FullScreen(editor,htmlmode) {
 					var parent = document.getElementById(editor.name);
@@ -3529,7 +3529,7 @@ namespace RichTextBoxControl.Common
 					document.documentElement.scrollTop=top;
 					document.documentElement.scrollLeft=left;
 				}";
-			this.AddToToolbar(x);
+			this.AddToToolbar(btn);
 		}
 
 		/// <summary>
@@ -3538,12 +3538,12 @@ namespace RichTextBoxControl.Common
 		private void CreatePasteMSWordButton()
 		{
 			// control if word button
-			ToolbarButton x		= new ToolbarButton("pastemsword",true);
+			ToolbarButton btn		= new ToolbarButton("pastemsword",true);
 			// Built with the RTBID token replaced by the client ID, so the script addresses a
 			// paste frame named after this editor; it pastes into that frame, cleans it with
 			// RTB_RemoveMSWordMarkup and inserts the frame's HTML at the editor's selection.
-			x.ClientOnClickFunction = "RTB_PasteMSWord";
-			x.Title				= _resources.GetString("Toolbar_MSWordPaste");
+			btn.ClientOnClickFunction = "RTB_PasteMSWord";
+			btn.Title				= _resources.GetString("Toolbar_MSWordPaste");
 
 			string script		=
 				@"
@@ -3572,12 +3572,12 @@ namespace RichTextBoxControl.Common
 				}
 				";
 			script				= script.Replace("RTBID",ClientID);
-			x.ScriptBlock	    = script;
+			btn.ScriptBlock	    = script;
 			// Registered disabled, so CreateControls and GetScript both skip it unless
 			// EnableItem('pastemsword') is called.
-			x.Enabled			= false;
+			btn.Enabled			= false;
 
-			this.AddToToolbar( x );
+			this.AddToToolbar( btn );
 		}
     
 
