@@ -18,7 +18,6 @@ using System.Net.Mail;
 using System.Net.Mime;
 using System.Web;
 using MelteTro.FileSystem;
-using MelteTro.Core;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using MelteTro.API;

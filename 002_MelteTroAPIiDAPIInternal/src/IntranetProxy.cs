@@ -19,7 +19,6 @@ using System.Text.RegularExpressions;
 using System.IO;
 using System.Web.SessionState;
 using System.Security.Permissions;
-using MelteTro.API;
 
 namespace MelteTro.API.iDAPIInternal
 {
