@@ -536,7 +536,7 @@ namespace MelteTro.API.iDAPIInternal
             // Reads one WorkFlowAction per row for this folder. The direct string casts throw
             // InvalidCastException if any column, Description included, holds a database NULL.
             DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalApplication CurrentlyRegisteredWorkflowActions");
-            List<WorkFlowAction> currentlyRegistedActions = new List<WorkFlowAction>();
+            List<WorkFlowAction> currentlyRegisteredActions = new List<WorkFlowAction>();
 
             using (Database db = new Database())
             {
@@ -560,13 +560,13 @@ namespace MelteTro.API.iDAPIInternal
                                                  ClassName = (string)dr["ClassName"],
                                                  AssemblyName = (string)dr["AssemblyName"]
                                              };
-                        currentlyRegistedActions.Add(workFlowAction);
+                        currentlyRegisteredActions.Add(workFlowAction);
                     }
                 }
                 
             }
             DBSystemLog.WriteToLogFile(true, "APILog.log", "Finished InternalApplication CurrentlyRegisteredWorkflowActions");
-            return currentlyRegistedActions;
+            return currentlyRegisteredActions;
         }
 
         /// <summary>
