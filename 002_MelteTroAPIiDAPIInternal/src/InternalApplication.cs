@@ -44,7 +44,7 @@ namespace MelteTro.API.iDAPIInternal
         /// read of Web.config goes through WebConfigPath, which is built from this field, so it
         /// must be set before LoadComponents or LoadWorkFlowActionsFromWebConfig runs.
         /// </summary>
-        protected string _ApplicationPhysialPath;
+        protected string _ApplicationPhysicalPath;
         protected string _VirtualPath;
         /// <summary>
         /// Created in construct with this instance, after the paths and lists are filled;
@@ -230,7 +230,7 @@ namespace MelteTro.API.iDAPIInternal
         {
             get
             {
-                return _ApplicationPhysialPath;
+                return _ApplicationPhysicalPath;
             }
         }
 
@@ -240,7 +240,7 @@ namespace MelteTro.API.iDAPIInternal
             {
                 // Same file that Load opens, spelt the same, as file names are case-sensitive on
                 // Linux.
-                return _ApplicationPhysialPath + @"\web.config";
+                return _ApplicationPhysicalPath + @"\web.config";
             }
         }
 
@@ -251,7 +251,7 @@ namespace MelteTro.API.iDAPIInternal
         {
             get
             {
-                DirectoryInfo info = new DirectoryInfo(_ApplicationPhysialPath);
+                DirectoryInfo info = new DirectoryInfo(_ApplicationPhysicalPath);
                 return info.Parent.FullName;
             }
         }
@@ -920,7 +920,7 @@ namespace MelteTro.API.iDAPIInternal
             // workflow actions are loaded either way.
             DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalApplication Constructor folderName= " + folderName ?? "Null" + "loadComponents= " + loadComponents);
             _Folder = folderName;
-            _ApplicationPhysialPath = PhysicalApiInstallPath + @"\" + folderName + @"\www";
+            _ApplicationPhysicalPath = PhysicalApiInstallPath + @"\" + folderName + @"\www";
             if (loadComponents)
             {
                 LoadComponents();
@@ -945,7 +945,7 @@ namespace MelteTro.API.iDAPIInternal
 
             _Folder = folder;
 
-            _ApplicationPhysialPath = physicalPath;
+            _ApplicationPhysicalPath = physicalPath;
 
             LoadComponents();
 
