@@ -57,11 +57,11 @@ namespace MelteTro.API.iDAPIInternal
 			DBSystemLog.WriteToLogFile(true, "APILog.log", "Started APIInstaller ListApplicationsDatabase");
 
 			var alist = new Dictionary<string, InternalApplication>(StringComparer.OrdinalIgnoreCase);
-			using (SqlConnection _cnDBCOnnection = new SqlConnection(Database.DatabaseConnectionString ))
+			using (SqlConnection _connection = new SqlConnection(Database.DatabaseConnectionString ))
 			{
-				_cnDBCOnnection.Open();
+				_connection.Open();
 
-				using (SqlCommand _cmd = new SqlCommand("[API].[iD_API_Application_List]", _cnDBCOnnection))
+				using (SqlCommand _cmd = new SqlCommand("[API].[iD_API_Application_List]", _connection))
 				{
 					_cmd.Parameters.AddWithValue("@ServerName", Environment.MachineName);
 					_cmd.CommandType = System.Data.CommandType.StoredProcedure;
@@ -101,12 +101,12 @@ namespace MelteTro.API.iDAPIInternal
 		public static Dictionary<string, InternalApplication> ListApplications()
 		{
 			var listDatabase = ListApplicationsDatabase();
-			var listIteam = ListApplicationsFileSystem();
+			var listFileSystem = ListApplicationsFileSystem();
 			// Database entries come first in the Concat, so First() keeps them on a key clash; a
 			// folder CRM in both lists, in any letter case, yields the database's instance. GroupBy
 			// ignores case like the two source maps; the returned dictionary uses the default
 			// case-sensitive comparer.
-			var result = listDatabase.Concat( listIteam).GroupBy(d => d.Key, StringComparer.OrdinalIgnoreCase).ToDictionary(d => d.Key, d => d.First().Value);
+			var result = listDatabase.Concat( listFileSystem).GroupBy(d => d.Key, StringComparer.OrdinalIgnoreCase).ToDictionary(d => d.Key, d => d.First().Value);
 			return result;
 		}
 	}
