@@ -36,8 +36,6 @@ namespace MelteTro.API.iDAPIInternal
 			{
 				DirectoryInfo _dirInfo = new DirectoryInfo(subdirectory);
 
-				string _folder = _dirInfo.Name;
-
 				if (Directory.Exists(subdirectory))
 				{
 					var app = InternalApplication.Load(_dirInfo.Name, false);
@@ -106,8 +104,7 @@ namespace MelteTro.API.iDAPIInternal
 			// folder CRM in both lists, in any letter case, yields the database's instance. GroupBy
 			// ignores case like the two source maps; the returned dictionary uses the default
 			// case-sensitive comparer.
-			var result = listDatabase.Concat( listFileSystem).GroupBy(d => d.Key, StringComparer.OrdinalIgnoreCase).ToDictionary(d => d.Key, d => d.First().Value);
-			return result;
+			return listDatabase.Concat( listFileSystem).GroupBy(d => d.Key, StringComparer.OrdinalIgnoreCase).ToDictionary(d => d.Key, d => d.First().Value);
 		}
 	}
 }
