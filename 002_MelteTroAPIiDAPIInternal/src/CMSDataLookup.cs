@@ -35,8 +35,7 @@ namespace MelteTro.API.iDAPIInternal
         {
             var cachedItem = CacheableKeyValuePair.GetPair(key.ToString());
             if (cachedItem == null) return null;
-            var toReturn = new iDCMSData(cachedItem.Pair.Value);
-            return toReturn;
+            return new iDCMSData(cachedItem.Pair.Value);
         }
 
     }

@@ -160,9 +160,7 @@ namespace MelteTro.API.iDAPIInternal
         {
             get
             {
-                int result = 0;
-                    
-                return result;
+                return 0;
             }
             set { }
         }
@@ -520,11 +518,8 @@ namespace MelteTro.API.iDAPIInternal
 
             IEnumerable<Entity> children = SelectEntities(applicationTypesToRetrieve, parentEntity, currentActor);
 
-            IEnumerable<Entity> requestingEntity = children;
-            requestingEntity = children;
-
             List<IntranetEntity> result = new List<IntranetEntity>();
-            foreach (Entity entity in requestingEntity)
+            foreach (Entity entity in children)
             {
 
 

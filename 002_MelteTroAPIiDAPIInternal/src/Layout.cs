@@ -83,9 +83,7 @@ namespace MelteTro.API.iDAPIInternal
 		{
 			DBSystemLog.WriteToLogFile(true, "APILog.log", "Started layout.aspx FindSubsiteInLayoutUrl url= " + (url ?? "Null"));
 
-			Subsite _site = null;
-			_site = DBSystem.Current.Subsites.GetSubsiteFromUrl(url);
-			return _site ?? DefaultSubsite();
+			return DBSystem.Current.Subsites.GetSubsiteFromUrl(url) ?? DefaultSubsite();
 		}
 
 		private Subsite DefaultSubsite()
