@@ -52,7 +52,7 @@ namespace MelteTro.API.iDAPIInternal
 					httpWebRequest.Method = "HEAD";
 					httpWebRequest.Timeout = 500;
 					httpWebRequest.ReadWriteTimeout = 800;
-					var _response = (HttpWebResponse)httpWebRequest.GetResponse();
+					var _response = httpWebRequest.GetResponse();
 					if (_response != null) _response.Close();
 				}
 				catch (WebException wex)

@@ -86,7 +86,7 @@ namespace MelteTro.API.iDAPIInternal
             {
                 IGenericActor actorById = UtilityFunctions.GetGenericActorByID(this.RequestedActorId);
                 Type type = Type.GetType(this.Document.TypeName);
-                Document docfromId = (BaseResult<Document>)ApplicationIDFS.GetDocumentFromId(this.Document.ID, type, false,actorById);
+                Document docfromId = ApplicationIDFS.GetDocumentFromId(this.Document.ID, type, false,actorById);
 
                 byte[] array = null;
                 if (InternalEntity.EntityAvailable(docfromId))
@@ -119,14 +119,14 @@ namespace MelteTro.API.iDAPIInternal
             this.RevisionNumber = file.RevisionNumber;
             this.FileRevisionID = file.FileRevisionID;
             this.FileURL = entity.URL + file.FileName;
-            this.Title = ((MelteTro.FileSystem.Entity)file).Title;
+            this.Title = file.Title;
             this.Tag = file.Tag;
             this.FileID = file.VersionedFileId;
             this.FileSize = file.FileBytes;
             this.RequestedActorId = requestedByActorId;
             this.Extension = file.Extension;
 
-            this.Icon = ((MelteTro.FileSystem.Entity)file).Icon;
+            this.Icon = file.Icon;
             this.Document = entity;
 
         }

@@ -202,7 +202,7 @@ namespace MelteTro.API.iDAPIInternal
         {
             DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalUser ListGroups");
 
-            DataView userGroups = Profile.GetUserGroups(new int?(this.IntranetFrontEndUserID));
+            DataView userGroups = Profile.GetUserGroups(this.IntranetFrontEndUserID);
             List<IntranetUserGroup> list = new List<IntranetUserGroup>();
             foreach (DataRow dataRow in userGroups.Table.Rows)
             {
