@@ -180,23 +180,23 @@ namespace MelteTro.API.iDAPIInternal
                 throw new ArgumentException("Neither username, nor password may be null or empty");
             }
             DataTable dataTable = Profile.UserDBSearch(string.Empty, string.Empty, username, string.Empty, string.Empty, string.Empty);
-            int num = int.MinValue;
+            int userId = int.MinValue;
             foreach (DataRow dataRow in dataTable.Rows)
             {
-                string text = Cryptography.Decrypt(dataRow["Password"].ToString());
-                string text2 = Hashing.CalculateSHA1(text);
-                if (text2 == passwordHash)
+                string password = Cryptography.Decrypt(dataRow["Password"].ToString());
+                string hash = Hashing.CalculateSHA1(password);
+                if (hash == passwordHash)
                 {
-                    num = (int)dataRow["FrontEndActorID"];
+                    userId = (int)dataRow["FrontEndActorID"];
                 }
-                text2 = Hashing.CalculateSHA1(dataRow["ObjectGUIDStr"].ToString());
-                if (text2 == passwordHash)
+                hash = Hashing.CalculateSHA1(dataRow["ObjectGUIDStr"].ToString());
+                if (hash == passwordHash)
                 {
-                    num = (int)dataRow["FrontEndActorID"];
+                    userId = (int)dataRow["FrontEndActorID"];
                 }
             }
-            DBSystemLog.WriteToLogFile(true, "APILog.log", "Finished InternalUser GetUserIdByCredentials userid=" + num.ToString() ?? "Null");
-            return num;
+            DBSystemLog.WriteToLogFile(true, "APILog.log", "Finished InternalUser GetUserIdByCredentials userid=" + userId.ToString() ?? "Null");
+            return userId;
         }
         public override List<IntranetUserGroup> ListGroups()
         {
