@@ -431,23 +431,23 @@ namespace MelteTro.API.iDAPIInternal
                 }
                
                 APIClassType apiType;
-                Type API;
+                Type fileSystemType;
                 
-                    foreach (EntityTypes b in appTypes)
+                    foreach (EntityTypes entityType in appTypes)
                     {
                         // A requested type that was not in the database table makes this indexer
                         // throw KeyNotFoundException.
-                        apiType = _applicationTypeList[b];
+                        apiType = _applicationTypeList[entityType];
 
-                        API = apiType.iDFSType;
+                        fileSystemType = apiType.iDFSType;
 
                         // Types deriving from Group are fetched as subgroups and all others as
                         // documents. Both calls ask only for approved entries, and the Where
                         // filter then keeps only active ones.
-                        if ((API).IsSubclassOf(typeof(Group)))
+                        if (fileSystemType.IsSubclassOf(typeof(Group)))
                         {
                             children.AddRange(
-                                g.Groups(API, apiType.HasLegacyData, currentActor, Entity.ApprovedStatus.Approved).Cast<Entity>().Where((Entity entity) =>
+                                g.Groups(fileSystemType, apiType.HasLegacyData, currentActor, Entity.ApprovedStatus.Approved).Cast<Entity>().Where((Entity entity) =>
                                 {
 
                                     return entity.Active;
@@ -459,7 +459,7 @@ namespace MelteTro.API.iDAPIInternal
                         {
 
                             children.AddRange(
-                                 g.Documents(API,
+                                 g.Documents(fileSystemType,
                                                apiType.HasLegacyData,
                                                currentActor,
                                                Entity.ApprovedStatus.Approved).Cast<Entity>().Where((Entity entity) =>
@@ -831,23 +831,23 @@ namespace MelteTro.API.iDAPIInternal
             // to the same subsite as the plain URL.
             if (newPath.Contains("/api/"))
             {
-                string[] path2 = newPath.Split('/');
+                string[] segments = newPath.Split('/');
                 int loc = -1;
-                for (int i = 0; i < path2.Length; i++)
+                for (int i = 0; i < segments.Length; i++)
                 {
-                    if (path2[i] == "api")
+                    if (segments[i] == "api")
                         loc = i;
                 }
-                newPath = String.Join("/", path2, 0, loc) + "/" +
-                          String.Join("/", path2, loc + 1, path2.Length - (loc + 1));
+                newPath = String.Join("/", segments, 0, loc) + "/" +
+                          String.Join("/", segments, loc + 1, segments.Length - (loc + 1));
                 
             }
             else if (newPath.StartsWith("/api/"))
             {
                 
                 //account for root subsite
-                string[] path2 = newPath.Split('/');
-                newPath = "/" + String.Join("/", path2, 2, path2.Length - 2);
+                string[] segments = newPath.Split('/');
+                newPath = "/" + String.Join("/", segments, 2, segments.Length - 2);
 
 
                        
