@@ -42,7 +42,6 @@ namespace MelteTro.API.iDAPIInternal
         private void PopulateKeyList()
         {
             
-            string virtualPath = _Proxy.ApplicationPath;
             string folder = _Proxy.ApplicationFolderName;
             using (SqlConnection connection = new SqlConnection(Database.DatabaseConnectionString))
             {
@@ -150,7 +149,6 @@ namespace MelteTro.API.iDAPIInternal
             DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalPersistedData Retrieve(string, ref byte[]) lookupKey=" + key ?? "Null");
             value = null;
 
-            string virtualPath = _Proxy.ApplicationPath;
             using (SqlConnection connection = new SqlConnection(Database.DatabaseConnectionString))
             {
                 connection.Open();
@@ -178,7 +176,6 @@ namespace MelteTro.API.iDAPIInternal
         {
             DBSystemLog.WriteToLogFile(true, "APILog.log", "Started InternalPersistedData Delete lookupKey=" + lookupKey ?? "Null");
             string responseMessage = null;
-            string virtualPath = _Proxy.ApplicationPath;
             using (SqlConnection connection = new SqlConnection(Database.DatabaseConnectionString))
             {
                 connection.Open();
