@@ -18,15 +18,8 @@ namespace MelteTro.API.iDAPIInternal
 			string site = new DirectoryInfo(InternalApplication.PhysicalApiInstallPath).Parent.Parent.Name;
 			DBSystemLog.WriteToLogFile(true, "APILog.log", "APIStart Start site=" + site + " address=" + APITransport.BaseAddress(APITransport.Service));
 
-			// The service gets the limits of 003's client binding; the callback keeps the default binding 003 uses.
-			HostHelper<InternalContractsService>.EndpointBinding = APITransport.Binding(new NetNamedPipeBinding
-			{
-				TransferMode = TransferMode.StreamedResponse,
-				MaxReceivedMessageSize = int.MaxValue,
-				MaxBufferSize = int.MaxValue,
-				MaxBufferPoolSize = long.MaxValue,
-				ReaderQuotas = { MaxDepth = int.MaxValue, MaxStringContentLength = int.MaxValue, MaxArrayLength = int.MaxValue, MaxBytesPerRead = int.MaxValue, MaxNameTableCharCount = int.MaxValue }
-			});
+			// The service gets 003's client binding; the callback keeps the default binding 003 uses.
+			HostHelper<InternalContractsService>.EndpointBinding = APITransport.InternalServiceBinding();
 			HostHelper<APIDuplexService>.EndpointBinding = APITransport.Binding(new NetNamedPipeBinding());
 			HostHelper<APIAdminService>.EndpointBinding = APITransport.Binding(new NetNamedPipeBinding());
 

@@ -117,26 +117,8 @@ namespace MelteTro.API
 
                 Logger.LogToAPILogFile("APIInternalService appool identity : " + System.Security.Principal.WindowsIdentity.GetCurrent().Name);
 
-                // Responses are streamed while requests stay buffered, and every size limit and
-                // reader quota is raised to its maximum, so large replies such as file
-                // dictionaries or the GetIdFiles stream are not rejected by the default limits.
-                // APITransport swaps in buffered net.tcp with the same limits when configured.
                 APIChannelFactory = new ChannelFactory<IAPIInternalContracts>(
-                    APITransport.Binding(new NetNamedPipeBinding()
-                    {
-                        TransferMode = TransferMode.StreamedResponse,
-                        MaxReceivedMessageSize = Int32.MaxValue, // Largest Message length - approximately 2GB
-                        ReaderQuotas =
-                            {
-                                MaxDepth = Int32.MaxValue,
-                                MaxStringContentLength = Int32.MaxValue,
-                                MaxArrayLength = Int32.MaxValue,
-                                MaxBytesPerRead = Int32.MaxValue,
-                                MaxNameTableCharCount = Int32.MaxValue
-                            },
-                        MaxBufferSize = Int32.MaxValue, // Largest Buffer Size - approximately 2GB
-                        MaxBufferPoolSize = Int64.MaxValue // Largest Buffer Pool Size - approximately 9ExaBytes
-                    }),
+                    APITransport.InternalServiceBinding(),
                     new EndpointAddress(endpoint));
 
 				_channel = APIChannelFactory.CreateChannel();

@@ -6,6 +6,7 @@
  * its own: the setting's port plus the service's offset. Without the setting they stay on the
  * local named pipe.
  */
+using System;
 using System.Configuration;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -60,6 +61,32 @@ namespace MelteTro.API
             BindingElementCollection elements = tcpBinding.CreateBindingElements();
             elements.Remove<TransactionFlowBindingElement>();
             return new CustomBinding(elements);
+        }
+
+        /// <summary>
+        /// The binding of the internal service, for this client and for the host that serves it.
+        /// </summary>
+        public static Binding InternalServiceBinding()
+        {
+            // Responses are streamed while requests stay buffered, and every size limit and
+            // reader quota is raised to its maximum, so large replies such as file
+            // dictionaries or the GetIdFiles stream are not rejected by the default limits.
+            // Binding swaps in buffered net.tcp with the same limits when configured.
+            return Binding(new NetNamedPipeBinding()
+            {
+                TransferMode = TransferMode.StreamedResponse,
+                MaxReceivedMessageSize = Int32.MaxValue, // Largest Message length - approximately 2GB
+                ReaderQuotas =
+                    {
+                        MaxDepth = Int32.MaxValue,
+                        MaxStringContentLength = Int32.MaxValue,
+                        MaxArrayLength = Int32.MaxValue,
+                        MaxBytesPerRead = Int32.MaxValue,
+                        MaxNameTableCharCount = Int32.MaxValue
+                    },
+                MaxBufferSize = Int32.MaxValue, // Largest Buffer Size - approximately 2GB
+                MaxBufferPoolSize = Int64.MaxValue // Largest Buffer Pool Size - approximately 9ExaBytes
+            });
         }
     }
 }
