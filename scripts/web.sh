@@ -22,6 +22,7 @@ WRITABLE="
 001_RichTextBoxControl/example/uploadimg
 001_RichTextBoxControl/example/content
 .run/site/Intranet/www/.run
+.run/site/Intranet/www/cfr/api
 .run/site/Intranet/API/Apps/ExampleApp/www/App_Data
 .run/site/Intranet/API/Apps/ExampleApp/www/log
 "
@@ -70,6 +71,8 @@ grant() {
   done
   for w in $WRITABLE; do mkdir -p "$ROOT/$w"; chown -R $USER_: "$ROOT/$w"; done
   mkdir -p "$RUN/mono"; chown $USER_: "$RUN/mono"
+  # Mono keeps machine key containers (APISigner's) in a system folder, which root alone may create.
+  mkdir -p /usr/share/.mono/keypairs; chown $USER_: /usr/share/.mono/keypairs
 }
 
 write_conf() {
